@@ -1,0 +1,6 @@
+namespace AttendMobile {
+    public partial class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant {
+        public Resource() {
+        }
+    }
+}

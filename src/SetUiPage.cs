@@ -1,0 +1,37 @@
+namespace AttendMobile;
+
+/// <summary>
+/// Short-lived page that shows the setup UI once, then closes itself.
+/// </summary>
+public class SetUiPage : AttendContentPage
+{
+	public SetUiPage() : base(false)
+	{
+		// Clears the flag at construction so the setup page is not shown again.
+		AppState.ShowSetupUi = false;
+	}
+
+	protected override void OnAppearing()
+	{
+		base.OnAppearing();
+	}
+
+	public override async Task<Task> WebViewReady()
+	{
+		loadHtml("setUi");
+		mobileUiLoaded = AppState.MobileUiVersion;
+		// Keeps the page visible for 1.5 seconds before popping it.
+		await Task.Delay(1500);
+		await Navigation.PopAsync();
+		return Task.CompletedTask;
+	}
+
+	public override async Task MobileHook(string method, object data)
+	{
+		switch (method) {
+			case "Cancel":
+				await Navigation.PopAsync();
+				break;
+		}
+	}
+}
