@@ -1,6 +1,5 @@
 using Android.Graphics.Pdf;
 using AttendMobile.Models;
-using AttendMobile.Services;
 using System;
 using System.Diagnostics.Metrics;
 using System.Globalization;
@@ -198,7 +197,9 @@ namespace AttendMobile
 
 		public static string GetServerUrl()
         {
-			string url;
+			// SERVER_URL, when set, points the app at another backend, e.g. http://127.0.0.1:5080.
+			string url = Environment.GetEnvironmentVariable("SERVER_URL");
+			if (!string.IsNullOrEmpty(url)) return url;
 			switch (env)
 			{
 				case "b":

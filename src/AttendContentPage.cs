@@ -185,6 +185,30 @@ namespace AttendMobile
 
             return false;
         }
+        /// <summary>
+        /// Called by the main tab pages when they appear: the tab is remembered, a tab flagged for
+        /// reload gets its data again, the setup UI is shown once after a new branding, and a
+        /// needed follow-up is opened.
+        /// </summary>
+        protected async Task MainTabAppearing(int tab)
+        {
+            AppState.LastSelectedTab = tab;
+            if (AppState.attendMainPagesNeedReload[tab])
+            {
+                AppState.attendMainPagesNeedReload[tab] = false;
+                UpdateData();
+            }
+            if (AppState.ShowSetupUi)
+            {
+                await Navigation.PushAsync(new SetUiPage());
+                return;
+            }
+            if (AppState.IsAppInitalized)
+            {
+                await MainTabCheckChildFollowupNeeded();
+            }
+        }
+
         public void AddMenu()
         {
             ToolbarItems.Clear();

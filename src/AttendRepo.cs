@@ -2427,7 +2427,7 @@ limit 10 offset {page * 10}
         /// 9999 for an empty list. Appending gives the current maximum plus 1, or 1 for an empty
         /// list. For example, items at 3..7 give 2 when prepending and 8 when appending.
         /// </summary>
-        public async Task<int> ChildListItemNextSortOrder(Guid childListId, bool prepend)
+        public async Task<int> ChildListItemNextSortOrder(Guid childListId, bool prepend = false)
         {
             int requestedOrder = 0;
 

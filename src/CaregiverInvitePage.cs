@@ -18,7 +18,7 @@ namespace AttendMobile
         /// </summary>
         bool updatePageData;
 
-        public CaregiverInvitePage() : base(showAppbar: false)
+        public CaregiverInvitePage() : base(false)
         {
         }
 

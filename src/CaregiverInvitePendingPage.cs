@@ -19,7 +19,7 @@ namespace AttendMobile
 
         CaregiverInvite? _caregiverInvite;
 
-        public CaregiverInvitePendingPage(int CaregiverInviteId) : base(showAppbar: false)
+        public CaregiverInvitePendingPage(int CaregiverInviteId) : base(false)
         {
             _caregiverInviteId = CaregiverInviteId;
         }

@@ -21,7 +21,7 @@ namespace AttendMobile
         /// </summary>
         Caregiver _caregiver;
 
-        public CaregiverViewPage(int CaregiverId) : base(showAppbar: false)
+        public CaregiverViewPage(int CaregiverId) : base(false)
         {
             _caregiverId = CaregiverId;
         }

@@ -15,7 +15,7 @@ namespace AttendMobile
         /// <summary>
         /// Opens without the app bar; the embedded web page supplies its own navigation.
         /// </summary>
-        public ChartsPage() : base(showAppbar: false)
+        public ChartsPage() : base(false)
         {
         }
 

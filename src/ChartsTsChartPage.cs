@@ -14,7 +14,7 @@ namespace AttendMobile
         /// <summary>
         /// The id is fixed for the page's lifetime; every query below is filtered by it.
         /// </summary>
-        public ChartsTsChartPage(Guid TsId) : base(showAppbar: false)
+        public ChartsTsChartPage(Guid TsId) : base(false)
         {
             _tsId = TsId;
         }

@@ -12,7 +12,7 @@ namespace AttendMobile
     /// </summary>
     public class ChartsTssPage : AttendContentPage
     {
-        public ChartsTssPage() : base(showAppbar: false)
+        public ChartsTssPage() : base(false)
         {
         }
 

@@ -13,7 +13,7 @@ namespace AttendMobile
 
         ParentClinician? _parentClinician;
 
-        public ClinicanViewPage(int ClinicianId) : base(showAppbar: false)
+        public ClinicanViewPage(int ClinicianId) : base(false)
         {
             _clinicianId = ClinicianId;
         }

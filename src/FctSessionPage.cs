@@ -23,7 +23,7 @@ namespace AttendMobile
         /// </summary>
         private bool _isNew { get; set; }
 
-        public FctSessionPage(Guid? fctId, Guid? fctSessionId, bool isNew) : base(showAppbar: false)
+        public FctSessionPage(Guid? fctId, Guid? fctSessionId, bool isNew) : base(false)
         {
             _fctId = fctId;
             _fctSessionId = fctSessionId;

@@ -6,7 +6,7 @@ namespace AttendMobile
 		/// Escapes backslashes before quotes, so the backslashes added for quotes are not doubled
 		/// again.
 		/// </summary>
-		public static string SafeJson(this string jsonString)
+		public static string SafeJson(string jsonString)
 		{
 			return jsonString.Replace(@"\", @"\\").Replace(@"'", @"\'");
 		}

@@ -1,5 +1,4 @@
 using AttendMobile.Models;
-using Model;
 
 namespace AttendMobile;
 

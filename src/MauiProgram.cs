@@ -12,7 +12,7 @@ public static class MauiProgram
 {
     public static MauiApp CreateMauiApp()
     {
-        var builder = MauiApp.CreateBuilder(useDefaultConfiguration: true);
+        var builder = MauiApp.CreateBuilder(useDefaults: true);
             builder.UseMauiApp<App>()
                     .RegisterFirebaseServices()
                     .ConfigureFonts(fonts =>

@@ -1,7 +1,6 @@
 using System.Globalization;
 using AttendMobile.Downloader;
 using AttendMobile.Models;
-using Model;
 
 namespace AttendMobile;
 

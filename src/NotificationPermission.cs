@@ -6,6 +6,7 @@ namespace AttendMobile;
 
 public class NotificationPermission : Permissions.BasePlatformPermission
 {
+#if ANDROID
   /// <summary>
   /// POST_NOTIFICATIONS is a runtime permission, so it must be asked for while the app runs.
   /// </summary>
@@ -14,4 +15,12 @@ public class NotificationPermission : Permissions.BasePlatformPermission
     {
       ("android.permission.POST_NOTIFICATIONS", true)
     }.ToArray();
+#else
+  /// <summary>
+  /// Off Android, showing notifications needs no runtime permission.
+  /// </summary>
+  public override Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(PermissionStatus.Granted);
+
+  public override Task<PermissionStatus> RequestAsync() => CheckStatusAsync();
+#endif
 }

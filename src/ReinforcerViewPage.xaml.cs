@@ -1,4 +1,5 @@
 using System.Text.Json;
+using AttendMobile.Models;
 
 namespace AttendMobile;
 

@@ -16,14 +16,13 @@ public class SetUiPage : AttendContentPage
 		base.OnAppearing();
 	}
 
-	public override async Task<Task> WebViewReady()
+	public override async Task WebViewReady()
 	{
 		loadHtml("setUi");
 		mobileUiLoaded = AppState.MobileUiVersion;
 		// Keeps the page visible for 1.5 seconds before popping it.
 		await Task.Delay(1500);
 		await Navigation.PopAsync();
-		return Task.CompletedTask;
 	}
 
 	public override async Task MobileHook(string method, object data)

@@ -2,7 +2,6 @@ using System.Text.Json;
 using AttendMobile.Downloader;
 using AttendMobile.MigrateV4;
 using AttendMobile.Models;
-using Model;
 using Plugin.Firebase.CloudMessaging;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;

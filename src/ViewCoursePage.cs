@@ -25,7 +25,7 @@ namespace AttendMobile
         /// <summary>
         /// An empty bookmarkPageId opens the lesson with no starting page given.
         /// </summary>
-        public ViewCoursePage(int parentLessonId, string bookmarkPageId = "") : base(showAppbar: false)
+        public ViewCoursePage(int parentLessonId, string bookmarkPageId = "") : base(false)
         {
             pgName = "Lesson";
             _parentLessonId = parentLessonId;

@@ -6,7 +6,6 @@ using Microsoft.Maui.Graphics;
 using Syncfusion.Licensing;
 using Syncfusion.Maui.PdfViewer;
 using System;
-using System.Diagnostics;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Security.Cryptography.X509Certificates;

@@ -1,7 +1,6 @@
 using System;
 using SQLite;
 using System.Collections.Generic;
-using AttendMobile.Views;
 
 namespace AttendMobile.Models;
 

@@ -1,0 +1,8 @@
+// The phone stand-in's start: SERVER_URL points the app at the backend, DEVICE_DATA holds the
+// phone's files (default ./device-data). Reads the console contract's commands from standard input.
+using Device;
+
+var data = Environment.GetEnvironmentVariable("DEVICE_DATA") ?? "device-data";
+var phone = Phone.Start(Path.GetFullPath(data), Console.WriteLine);
+string line;
+while ((line = Console.ReadLine()) != null && phone.Command(line)) { }

@@ -1,0 +1,50 @@
+using System.Reflection;
+using AttendMobile;
+using AttendMobile.StubServer;
+using Device;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AttendMobile.Tests;
+
+/// <summary>The backend stand-in, started in-process once for all tests.</summary>
+public sealed class Backend : IAsyncLifetime
+{
+    static readonly List<(FieldInfo, object)> InitialAppState = typeof(AppState)
+        .GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+        .Where(f => !f.IsLiteral && !f.IsInitOnly)
+        .Select(f => (f, f.GetValue(null) is Array a ? a.Clone() : f.GetValue(null))).ToList();
+
+    public WebApplication Server;
+    public string Url;
+
+    public async Task InitializeAsync()
+    {
+        Server = ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
+        await Server.StartAsync();
+        Url = Server.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
+    }
+
+    public Task DisposeAsync() => Server.StopAsync();
+
+    /// <summary>
+    /// Starts the app on the phone with its own data folder, as a new process would: the app's
+    /// static state is set back to its start values first.
+    /// </summary>
+    public Phone StartPhone(string dataFolder = null, string build = "560")
+    {
+        Environment.SetEnvironmentVariable("SERVER_URL", Url);
+        foreach (var (field, value) in InitialAppState)
+            field.SetValue(null, value is Array array ? array.Clone() : value);
+        dataFolder ??= Path.Combine(Path.GetTempPath(), "attend-tests", Guid.NewGuid().ToString("N"));
+        return Phone.Start(dataFolder, null, build);
+    }
+}
+
+[CollectionDefinition("app")]
+public class AppCollection : ICollectionFixture<Backend> { }
