@@ -44,6 +44,28 @@ public sealed class Backend : IAsyncLifetime
         dataFolder ??= Path.Combine(Path.GetTempPath(), "attend-tests", Guid.NewGuid().ToString("N"));
         return Phone.Start(dataFolder, null, build);
     }
+
+    /// <summary>
+    /// Starts the app and registers a new parent with a code, as a user does on StartPage; the
+    /// phone is left on the tabs after the first sync.
+    /// </summary>
+    public Phone SignedInPhone(string email = null, string code = "FAMILY-2024", string childFirstName = "Sam")
+    {
+        var phone = StartPhone();
+        email ??= $"parent{Guid.NewGuid():N}@example.org";
+        phone.Command("GetStartStatus");
+        phone.Command("RegisterWithCode " + System.Text.Json.JsonSerializer.Serialize(new
+        {
+            registerId = 0, code, email, password = Password, parentFirstName = "Ann", parentLastName = "Lee",
+            timeZoneOffset = -300, language = "en", parentTypeId = 1, childFirstName, childLastName = "Lee",
+            childDOB = "2018-04-02", childGender = "M", concerns = "tantrums",
+        }));
+        phone.Command("RequestNotifcation");
+        phone.Command("AcceptEula");
+        return phone;
+    }
+
+    public const string Password = "Secret123";
 }
 
 [CollectionDefinition("app")]

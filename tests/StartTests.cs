@@ -13,12 +13,23 @@ public class StartTests
     {
         var phone = _backend.StartPhone();
 
-        Assert.True(phone.Output.Contains("PAGE DownloadPage"), string.Join("\n", phone.Output));
+        Assert.Contains("PAGE DownloadPage", phone.Output);
         Assert.Equal("StartPage", phone.Top.GetType().Name);
         Assert.EndsWith("/ui/start.html", phone.Output.Last(l => l.StartsWith("LOAD ")));
         Assert.Equal(1, AppState.MobileUiVersion);
 
         phone.Command("GetStartStatus");
         Assert.Equal("JS showNewApp();", phone.Output.Last());
+    }
+
+    [Fact]
+    public void RegisteringWithACodeEndsOnTheTabsAfterTheFirstSync()
+    {
+        var phone = _backend.SignedInPhone(childFirstName: "Robin");
+
+        Assert.Equal("AttendPage", phone.Top.GetType().Name);
+        Assert.Equal("Robin", AppState.SelectedChildName);
+        Assert.True(AppState.DeviceRegistered);
+        Assert.Contains(phone.Output, l => l.StartsWith("JS setAttendData(") && l.Contains("\"firstName\":\"Robin\""));
     }
 }

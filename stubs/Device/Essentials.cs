@@ -78,8 +78,8 @@ class DeviceAppInfo : IAppInfo
     public DeviceAppInfo(string build) { BuildString = build; }
     public string PackageName => "attendmobile.app";
     public string Name => "AttendMobile";
-    public string VersionString => "5.0";
-    public Version Version => new(5, 0);
+    public string VersionString => "5.0.1";
+    public Version Version => new(5, 0, 1);
     public string BuildString { get; }
     public void ShowSettingsUI() { }
     public AppTheme RequestedTheme => AppTheme.Light;
