@@ -186,13 +186,14 @@ namespace AttendMobile
             return false;
         }
         /// <summary>
-        /// Called by the main tab pages when they appear: the tab is remembered, a tab flagged for
+        /// Called by the main tab pages when they appear: the tab the user picks is remembered
+        /// (not the one shown while the app starts), a tab flagged for
         /// reload gets its data again, the setup UI is shown once after a new branding, and a
         /// needed follow-up is opened.
         /// </summary>
         protected async Task MainTabAppearing(int tab)
         {
-            AppState.LastSelectedTab = tab;
+            if (AppState.IsAppInitalized) { AppState.LastSelectedTab = tab; }
             if (AppState.attendMainPagesNeedReload[tab])
             {
                 AppState.attendMainPagesNeedReload[tab] = false;

@@ -49,9 +49,9 @@ public sealed class Backend : IAsyncLifetime
     /// Starts the app and registers a new parent with a code, as a user does on StartPage; the
     /// phone is left on the tabs after the first sync.
     /// </summary>
-    public Phone SignedInPhone(string email = null, string code = "FAMILY-2024", string childFirstName = "Sam")
+    public Phone SignedInPhone(string email = null, string code = "FAMILY-2024", string childFirstName = "Sam", string dataFolder = null)
     {
-        var phone = StartPhone();
+        var phone = StartPhone(dataFolder);
         email ??= $"parent{Guid.NewGuid():N}@example.org";
         phone.Command("GetStartStatus");
         phone.Command("RegisterWithCode " + System.Text.Json.JsonSerializer.Serialize(new
@@ -62,6 +62,8 @@ public sealed class Backend : IAsyncLifetime
         }));
         phone.Command("RequestNotifcation");
         phone.Command("AcceptEula");
+        if (!phone.Top.GetType().Name.EndsWith("Page") || phone.Top is StartPage)
+            throw new InvalidOperationException("Not signed in:\n" + string.Join("\n", phone.Output));
         return phone;
     }
 

@@ -32,4 +32,18 @@ public class StartTests
         Assert.True(AppState.DeviceRegistered);
         Assert.Contains(phone.Output, l => l.StartsWith("JS setAttendData(") && l.Contains("\"firstName\":\"Robin\""));
     }
+
+    [Fact]
+    public void ALaterStartWithASignedInUserOpensTheLastTab()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "attend-tests", Guid.NewGuid().ToString("N"));
+        var phone = _backend.SignedInPhone(dataFolder: folder);
+        phone.Command(":tab 3");
+
+        var later = _backend.StartPhone(folder);
+
+        Assert.Equal("TrackPage", later.Top.GetType().Name);
+        Assert.DoesNotContain("PAGE StartPage", later.Output);
+        Assert.True(AppState.IsAppInitalized);
+    }
 }

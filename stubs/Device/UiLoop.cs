@@ -13,7 +13,8 @@ class UiLoop : IDispatcher, IDispatcherProvider
     readonly Thread _thread;
     int _busy;
     int _timers;
-    static int _requests;
+    static readonly ConcurrentDictionary<object, byte> Requests = new();
+    static int _fewestWorking = int.MaxValue;
     public Action AfterWork;
     public Action<Exception> OnError;
 
@@ -25,8 +26,10 @@ class UiLoop : IDispatcher, IDispatcherProvider
             if (listener.Name != "HttpHandlerDiagnosticListener") return;
             listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
             {
-                if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref _requests);
-                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref _requests);
+                var request = e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value);
+                if (request == null) return;
+                if (e.Key == "System.Net.Http.HttpRequestOut.Start") Requests.TryAdd(request, 0);
+                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Requests.TryRemove(request, out _);
             }), (name, _, _) => name.StartsWith("System.Net.Http.HttpRequestOut"));
         }));
     }
@@ -80,7 +83,7 @@ class UiLoop : IDispatcher, IDispatcherProvider
 
     public void Invoke(Action action) => Invoke(() => { action(); return 0; });
 
-    bool Busy => Volatile.Read(ref _busy) > 0 || Volatile.Read(ref _timers) > 0 || Volatile.Read(ref _requests) > 0;
+    bool Busy => Volatile.Read(ref _busy) > 0 || Volatile.Read(ref _timers) > 0 || !Requests.IsEmpty;
 
     /// <summary>Waits until the app has been idle for a short while, or the time is up.</summary>
     public bool WaitIdle(TimeSpan max)
@@ -89,7 +92,13 @@ class UiLoop : IDispatcher, IDispatcherProvider
         var quiet = Stopwatch.StartNew();
         while (watch.Elapsed < max)
         {
-            if (Busy) quiet.Restart();
+            // Work the app left on the thread pool (database calls, reading answers) counts too:
+            // more pool threads at work than the fewest ever seen.
+            ThreadPool.GetMaxThreads(out var maxWorkers, out _);
+            ThreadPool.GetAvailableThreads(out var freeWorkers, out _);
+            var working = maxWorkers - freeWorkers;
+            _fewestWorking = Math.Min(_fewestWorking, working);
+            if (Busy || ThreadPool.PendingWorkItemCount > 0 || working > _fewestWorking) quiet.Restart();
             else if (quiet.ElapsedMilliseconds > 250) return true;
             Thread.Sleep(10);
         }
