@@ -54,7 +54,7 @@ public class BehaviorEditPage : AttendContentPage
                 }
                 break;
             case "closemodal":
-                await Navigation.PopModalAsync();
+                await Navigation.PopAsync();
                 break;
         }
     }
