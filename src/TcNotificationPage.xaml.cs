@@ -9,7 +9,7 @@ namespace AttendMobile;
 public partial class TcNotificationPage : AttendContentPage
 {
     /// <summary>
-    /// Set by the web view on any edit and never cleared, so every later navigation away asks for
+    /// Set by the web view on any edit and cleared by a save, so leaving with unsaved edits asks for
     /// confirmation.
     /// </summary>
     bool _anyEntityDirty = false;
@@ -112,6 +112,7 @@ public partial class TcNotificationPage : AttendContentPage
     /// </summary>
     private async Task SaveAndScheuldeNotifications(TcNotificationsData notificationsData)
     {
+        _anyEntityDirty = false;
         foreach (var n in notificationsData.notifications)
         {
             await App.Repo.NotificationDTSave(n);
