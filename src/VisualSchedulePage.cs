@@ -21,7 +21,7 @@ public class VisualSchedulePage : AttendContentPage
 {
 
     /// <summary>
-    /// Set after an offline attempt, so the page reloads when it appears again.
+    /// Set after an offline attempt or an icon pick, so the page reloads when it appears again.
     /// </summary>
     bool updatePageData = false;
 
@@ -61,6 +61,7 @@ public class VisualSchedulePage : AttendContentPage
                     break;
                 Guid activityId;
                 activityId = Guid.Parse(data.ToString());
+                updatePageData = true;
                 await Navigation.PushAsync(new VisualScheduleIconPage(activityId));
                 break;
 
