@@ -117,7 +117,7 @@ public class CheckInPage : AttendContentPage
                 await Navigation.PopAsync();
 				break;
 			case "closemodal":
-				await Navigation.PopModalAsync();
+				await Navigation.PopAsync();
 				break;
 		}
     }

@@ -62,7 +62,7 @@ public class CheckInTechniquePage : AttendContentPage
                 await Navigation.PopAsync();
                 break;
             case "closemodal":
-                await Navigation.PopModalAsync();
+                await Navigation.PopAsync();
                 break;
         }
     }

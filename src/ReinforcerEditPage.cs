@@ -41,7 +41,7 @@ public class ReinforcerEditPage : AttendContentPage
                 await DeleteReinforcerConfirm(confrimAlert);
                 break;
             case "closemodal":
-                await Navigation.PopModalAsync();
+                await Navigation.PopAsync();
                 break;
         }
     }

@@ -33,7 +33,7 @@ public class ReinforcerSettingsPage : AttendContentPage
                 await Save(rewardsSettingsData);
                 break;
             case "closemodal":
-                await Navigation.PopModalAsync();
+                await Navigation.PopAsync();
                 break;
         }
     }

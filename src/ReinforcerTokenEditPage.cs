@@ -42,7 +42,7 @@ public class ReinforcerTokenEditPage : AttendContentPage
                 await DeleteReinforcerConfirm(confrimAlert);
                 break;
             case "closemodal":
-                await Navigation.PopModalAsync();
+                await Navigation.PopAsync();
                 break;
         }
     }

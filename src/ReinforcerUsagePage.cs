@@ -47,7 +47,7 @@ public class ReinforcerUsagePage : AttendContentPage
                 await DeleteUsage(confrimAlert);
                 break;
             case "closemodal":
-                await Navigation.PopModalAsync();
+                await Navigation.PopAsync();
                 break;
         }
     }
