@@ -202,11 +202,11 @@ public partial class AppShell : Shell
                 await Navigation.PushAsync(new TsSessionPage(tssessionId, null, true));
                 break;
             case "reward":
-                Guid rewardlistId;
-                // "*" means no specific reward list, passed on as Guid.Empty.
+                Guid? rewardlistId;
+                // "*" means no specific reward list, passed on as null: every reward of today.
                 if (actions[1] == "*")
                 {
-                    rewardlistId = Guid.Empty;
+                    rewardlistId = null;
                 }
                 else
                 {
