@@ -80,7 +80,9 @@ class UiLoop : IDispatcher, IDispatcherProvider
 
     public void Invoke(Action action) => Invoke(() => { action(); return 0; });
 
-    bool Busy => Volatile.Read(ref _busy) > 0 || Volatile.Read(ref _timers) > 0 || Volatile.Read(ref _requests) > 0;
+    // Work the app awaits on the thread pool (a database call) may wait there for a free thread.
+    bool Busy => Volatile.Read(ref _busy) > 0 || Volatile.Read(ref _timers) > 0 || Volatile.Read(ref _requests) > 0
+        || ThreadPool.PendingWorkItemCount > 0;
 
     /// <summary>Waits until the app has been idle for a short while, or the time is up.</summary>
     public bool WaitIdle(TimeSpan max)
