@@ -3380,6 +3380,7 @@ si.DisplayOrder, si.DeactivatedDate
 
         public async Task ChildSave(Models.Child child)
         {
+            child.syncStatus = DL_READYTOSEND;
             await conn.InsertOrReplaceAsync(child);
         }
 
@@ -3702,6 +3703,7 @@ si.DisplayOrder, si.DeactivatedDate
             await conn.ExecuteAsync($"update ParentLessonBookmark set syncStatus={DL_DONE} where syncStatus={DL_SENDING}");
             await conn.ExecuteAsync($"update ParentLessonQuizResult set syncStatus={DL_DONE} where syncStatus={DL_SENDING}");
             await conn.ExecuteAsync($"update ParentLessonQuizQuestion set syncStatus={DL_DONE} where syncStatus={DL_SENDING}");
+            await conn.ExecuteAsync($"update ParentFeature set syncStatus={DL_DONE} where syncStatus={DL_SENDING}");
             await conn.ExecuteAsync($"update ParentFollowUp set syncStatus={DL_DONE} where syncStatus={DL_SENDING}");
             await conn.ExecuteAsync($"update UserMedia set syncStatus={DL_DONE} where syncStatus={DL_SENDING}");
             await conn.ExecuteAsync($"update Notification set syncStatus={DL_DONE} where syncStatus={DL_SENDING}");
@@ -3753,6 +3755,7 @@ si.DisplayOrder, si.DeactivatedDate
             await conn.ExecuteAsync($"update ParentLessonBookmark set syncStatus={DL_READYTOSEND}");
             await conn.ExecuteAsync($"update ParentLessonQuizResult set syncStatus={DL_READYTOSEND}");
             await conn.ExecuteAsync($"update ParentLessonQuizQuestion set syncStatus={DL_READYTOSEND}");
+            await conn.ExecuteAsync($"update ParentFeature set syncStatus={DL_READYTOSEND}");
             await conn.ExecuteAsync($"update ParentFollowUp set syncStatus={DL_READYTOSEND}");
             await conn.ExecuteAsync($"update UserMedia set syncStatus={DL_READYTOSEND}");
             await conn.ExecuteAsync($"update Notification set syncStatus={DL_READYTOSEND}");

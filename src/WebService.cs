@@ -767,6 +767,7 @@ public class WebService
                         AppState.Lang = res.serverData.language;
                         await getCoreDataAsync(AppState.UserId, AppState.Lang);
                         AppState.MobileUiVersion = 0;
+                        _isSyncing = false;
                         return;
                     }
                     if (res.systemSettings.newCore || forceCoreGet)

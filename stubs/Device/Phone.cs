@@ -155,6 +155,7 @@ public class Phone : Android.Webkit.WebView.IEngine
             case ":push": Push(rest); break;
             case ":pick": _picker.NextPick = rest; break;
             case ":decline": _declineNext = true; break;
+            case ":resume": _ui.Invoke(() => { IWindow w = _window; if (_window.IsActivated) w.Deactivated(); w.Stopped(); w.Resumed(); w.Activated(); }); break;
             default: Post(head, rest); break;
         }
         WaitIdle();

@@ -50,6 +50,7 @@ public sealed partial class Store
     {
         if (AccountById(r.UserId) == null) return Bad("Unknown user.");
         SeeDevice(r.AppDeviceId, r.UserId, r.AppBuild, r.FcmToken ?? "");
+        devices[r.AppDeviceId].Active = true;
         return Ok(r.UserId);
     }
 

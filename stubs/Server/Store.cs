@@ -22,7 +22,7 @@ public sealed record Note(string Kind, string To, string Text);
 
 sealed class Row { public JsonObject Data = new(); public long Stamp; public Guid? Src; }
 sealed class Mark { public long Last; public string Lang = ""; public int UiVer; }
-sealed class Device { public int UserId; public string FcmToken = ""; public int AppBuild; }
+sealed class Device { public int UserId; public string FcmToken = ""; public int AppBuild; public bool Active = true, Reset, Resend; }
 
 public sealed partial class Store
 {
@@ -164,6 +164,13 @@ public sealed partial class Store
         d.UserId = userId;
         d.AppBuild = appBuild;
         if (fcmToken != null) d.FcmToken = fcmToken;
+    }
+
+    /// <summary>What the backend's admin does to a known device: deactivate it (until it registers
+    /// again), reset it (it wipes its data and takes all again), or ask it to send all of its data.</summary>
+    public void SetDevice(Guid device, bool active = true, bool reset = false, bool resend = false)
+    {
+        lock (Gate) { var d = devices[device]; d.Active = active; d.Reset = reset; d.Resend = resend; }
     }
 
     internal bool DeviceOf(Guid device, int userId) => devices.TryGetValue(device, out var d) && d.UserId == userId;
@@ -342,7 +349,7 @@ public sealed partial class Store
     internal JsonObject Sync(Account a, JsonObject req, string baseUrl)
     {
         Guid.TryParse(S(req, "appDeviceId"), out var dev);
-        var lang = S(req, "language") ?? a.Language;
+        var lang = a.Language;
         bool appOld = I(req, "appBuild") < MinAppBuild, expired = Expired(a);
         DateTime.TryParse(S(req, "lastSyncedDateTime"), CultureInfo.InvariantCulture, DateTimeStyles.None, out var last);
         var ui = UiVersion;
@@ -361,11 +368,17 @@ public sealed partial class Store
             ["isError"] = false, ["errorMessage"] = null, ["newDataFromServer"] = false,
             ["lastSyncedDateTime"] = D(DateTime.UtcNow), ["systemSettings"] = settings, ["serverData"] = data,
         };
-        if (appOld || expired || !a.Active) return res;
+        var d = devices.GetValueOrDefault(dev);
+        settings["deviceActive"] = d?.Active ?? true;
+        if (appOld || expired || !a.Active || d is { Active: false }) return res;
 
         SeeDevice(dev, a.Id, I(req, "appBuild"), null);
+        d = devices[dev];
+        settings["deviceIsReset"] = d.Reset;
+        settings["resendAllData"] = d.Resend;
         var markKey = $"{dev}:{a.Id}";
-        bool first = last.Year < 2002 || !marks.ContainsKey(markKey);
+        bool first = last.Year < 2002 || !marks.ContainsKey(markKey) || d.Reset;
+        d.Reset = d.Resend = false;
         if (first) marks[markKey] = new Mark();
         var mark = marks[markKey];
         long before = stamp;
