@@ -82,14 +82,28 @@ class UiLoop : IDispatcher, IDispatcherProvider
 
     bool Busy => Volatile.Read(ref _busy) > 0 || Volatile.Read(ref _timers) > 0 || Volatile.Read(ref _requests) > 0;
 
+    static int PoolWorkers()
+    {
+        ThreadPool.GetMaxThreads(out var max, out _);
+        ThreadPool.GetAvailableThreads(out var free, out _);
+        return max - free;
+    }
+
     /// <summary>Waits until the app has been idle for a short while, or the time is up.</summary>
     public bool WaitIdle(TimeSpan max)
     {
         var watch = Stopwatch.StartNew();
         var quiet = Stopwatch.StartNew();
+        // The app's awaited database calls run on pool threads: more of them at work than the
+        // fewest seen, or a change in their number, counts as busy too.
+        int fewest = PoolWorkers(), last = fewest;
         while (watch.Elapsed < max)
         {
-            if (Busy) quiet.Restart();
+            int workers = PoolWorkers();
+            fewest = Math.Min(fewest, workers);
+            bool pool = workers > fewest || workers != last;
+            last = workers;
+            if (Busy || pool) quiet.Restart();
             else if (quiet.ElapsedMilliseconds > 250) return true;
             Thread.Sleep(10);
         }
