@@ -55,6 +55,7 @@ public class Phone : Android.Webkit.WebView.IEngine
     {
         var phone = new Phone(print);
         Directory.CreateDirectory(dataFolder);
+        phone._ui.StopTimers();
         DispatcherProvider.SetCurrent(phone._ui);
         Essentials.Install(typeof(Preferences), "SetDefault", new FilePreferences(Path.Combine(dataFolder, "preferences.json")));
         Essentials.Install(typeof(FileSystem), "SetCurrent", new DeviceFileSystem(dataFolder));

@@ -65,7 +65,20 @@ class UiLoop : IDispatcher, IDispatcherProvider
         return true;
     }
 
-    public IDispatcherTimer CreateTimer() => new Timer(this);
+    readonly List<Timer> _appTimers = new();
+
+    public IDispatcherTimer CreateTimer()
+    {
+        var timer = new Timer(this);
+        lock (_appTimers) _appTimers.Add(timer);
+        return timer;
+    }
+
+    /// <summary>The app's process ends: none of its timers fires any more.</summary>
+    public void StopTimers()
+    {
+        lock (_appTimers) { _appTimers.ForEach(t => t.Stop()); _appTimers.Clear(); }
+    }
 
     public IDispatcher GetForCurrentThread() => this;
 
@@ -94,14 +107,14 @@ class UiLoop : IDispatcher, IDispatcherProvider
     {
         var watch = Stopwatch.StartNew();
         var quiet = Stopwatch.StartNew();
-        // The app's awaited database calls run on pool threads: more of them at work than the
-        // fewest seen, or a change in their number, counts as busy too.
+        // The app's awaited database calls run on pool threads: work queued there, more threads at
+        // work than the fewest seen, or a change in their number, counts as busy too.
         int fewest = PoolWorkers(), last = fewest;
         while (watch.Elapsed < max)
         {
             int workers = PoolWorkers();
             fewest = Math.Min(fewest, workers);
-            bool pool = workers > fewest || workers != last;
+            bool pool = workers > fewest || workers != last || ThreadPool.PendingWorkItemCount > 0;
             last = workers;
             if (Busy || pool) quiet.Restart();
             else if (quiet.ElapsedMilliseconds > 250) return true;
