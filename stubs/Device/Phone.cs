@@ -55,6 +55,7 @@ public class Phone : Android.Webkit.WebView.IEngine
     {
         var phone = new Phone(print);
         Directory.CreateDirectory(dataFolder);
+        phone._ui.StopTimers();
         DispatcherProvider.SetCurrent(phone._ui);
         Essentials.Install(typeof(Preferences), "SetDefault", new FilePreferences(Path.Combine(dataFolder, "preferences.json")));
         Essentials.Install(typeof(FileSystem), "SetCurrent", new DeviceFileSystem(dataFolder));
@@ -155,6 +156,7 @@ public class Phone : Android.Webkit.WebView.IEngine
             case ":push": Push(rest); break;
             case ":pick": _picker.NextPick = rest; break;
             case ":decline": _declineNext = true; break;
+            case ":resume": _ui.Invoke(() => { IWindow w = _window; if (_window.IsActivated) w.Deactivated(); w.Stopped(); w.Resumed(); w.Activated(); }); break;
             default: Post(head, rest); break;
         }
         WaitIdle();

@@ -14,7 +14,6 @@ class UiLoop : IDispatcher, IDispatcherProvider
     int _busy;
     int _timers;
     static readonly ConcurrentDictionary<object, byte> Requests = new();
-    static int _fewestWorking = int.MaxValue;
     public Action AfterWork;
     public Action<Exception> OnError;
 
@@ -68,7 +67,20 @@ class UiLoop : IDispatcher, IDispatcherProvider
         return true;
     }
 
-    public IDispatcherTimer CreateTimer() => new Timer(this);
+    readonly List<Timer> _appTimers = new();
+
+    public IDispatcherTimer CreateTimer()
+    {
+        var timer = new Timer(this);
+        lock (_appTimers) _appTimers.Add(timer);
+        return timer;
+    }
+
+    /// <summary>The app's process ends: none of its timers fires any more.</summary>
+    public void StopTimers()
+    {
+        lock (_appTimers) { _appTimers.ForEach(t => t.Stop()); _appTimers.Clear(); }
+    }
 
     public IDispatcher GetForCurrentThread() => this;
 
@@ -85,20 +97,28 @@ class UiLoop : IDispatcher, IDispatcherProvider
 
     bool Busy => Volatile.Read(ref _busy) > 0 || Volatile.Read(ref _timers) > 0 || !Requests.IsEmpty;
 
+    static int PoolWorkers()
+    {
+        ThreadPool.GetMaxThreads(out var max, out _);
+        ThreadPool.GetAvailableThreads(out var free, out _);
+        return max - free;
+    }
+
     /// <summary>Waits until the app has been idle for a short while, or the time is up.</summary>
     public bool WaitIdle(TimeSpan max)
     {
         var watch = Stopwatch.StartNew();
         var quiet = Stopwatch.StartNew();
+        // The app's awaited database calls run on pool threads: work queued there, more threads at
+        // work than the fewest seen, or a change in their number, counts as busy too.
+        int fewest = PoolWorkers(), last = fewest;
         while (watch.Elapsed < max)
         {
-            // Work the app left on the thread pool (database calls, reading answers) counts too:
-            // more pool threads at work than the fewest ever seen.
-            ThreadPool.GetMaxThreads(out var maxWorkers, out _);
-            ThreadPool.GetAvailableThreads(out var freeWorkers, out _);
-            var working = maxWorkers - freeWorkers;
-            _fewestWorking = Math.Min(_fewestWorking, working);
-            if (Busy || ThreadPool.PendingWorkItemCount > 0 || working > _fewestWorking) quiet.Restart();
+            int workers = PoolWorkers();
+            fewest = Math.Min(fewest, workers);
+            bool pool = workers > fewest || workers != last || ThreadPool.PendingWorkItemCount > 0;
+            last = workers;
+            if (Busy || pool) quiet.Restart();
             else if (quiet.ElapsedMilliseconds > 250) return true;
             Thread.Sleep(10);
         }
