@@ -2,6 +2,8 @@
 // in a JSON file, the app's folders under DEVICE_DATA, a network that is always there, the app's
 // build, an Android device, the media picker (files handed in with :pick) and the launcher.
 using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
 using System.Text.Json;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
@@ -108,7 +110,7 @@ class DeviceMediaPicker : IMediaPicker
     {
         var file = NextPick;
         NextPick = null;
-        return file == null ? null : new FileResult(Path.GetFullPath(file));
+        return file == null ? null : PickedFile.Of(Path.GetFullPath(file));
     }
 
     public bool IsCaptureSupported => false;
@@ -118,6 +120,32 @@ class DeviceMediaPicker : IMediaPicker
     public Task<List<FileResult>> PickVideosAsync(MediaPickerOptions options = null) => PickPhotosAsync(options);
     public Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => Task.FromResult<FileResult>(null);
     public Task<FileResult> CaptureVideoAsync(MediaPickerOptions options = null) => Task.FromResult<FileResult>(null);
+}
+
+/// <summary>
+/// A picked file the app can read: Essentials has no reading of a file off a device, so a subclass
+/// made at run time gives its internal PlatformOpenReadAsync.
+/// </summary>
+public static class PickedFile
+{
+    static readonly Type Made = Make();
+    public static FileResult Of(string path) => (FileResult)Activator.CreateInstance(Made, path);
+    public static Task<Stream> Open(FileBase file) => Task.FromResult<Stream>(File.OpenRead(file.FullPath));
+
+    static Type Make()
+    {
+        var assembly = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("PickedFiles"), AssemblyBuilderAccess.Run);
+        assembly.SetCustomAttribute(new CustomAttributeBuilder(typeof(IgnoresAccessChecksToAttribute).GetConstructor(new[] { typeof(string) }), new object[] { typeof(FileBase).Assembly.GetName().Name }));
+        var type = assembly.DefineDynamicModule("PickedFiles").DefineType("PickedFile", TypeAttributes.Public, typeof(FileResult));
+        var il = type.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { typeof(string) }).GetILGenerator();
+        il.Emit(OpCodes.Ldarg_0); il.Emit(OpCodes.Ldarg_1); il.Emit(OpCodes.Call, typeof(FileResult).GetConstructor(new[] { typeof(string) })); il.Emit(OpCodes.Ret);
+        var baseOpen = typeof(FileBase).GetMethod("PlatformOpenReadAsync", BindingFlags.Instance | BindingFlags.NonPublic);
+        var open = type.DefineMethod(baseOpen.Name, MethodAttributes.Assembly | MethodAttributes.Virtual | MethodAttributes.HideBySig, typeof(Task<Stream>), Type.EmptyTypes);
+        il = open.GetILGenerator();
+        il.Emit(OpCodes.Ldarg_0); il.Emit(OpCodes.Call, typeof(PickedFile).GetMethod(nameof(Open))); il.Emit(OpCodes.Ret);
+        type.DefineMethodOverride(open, baseOpen);
+        return type.CreateType();
+    }
 }
 
 class DeviceLauncher : ILauncher

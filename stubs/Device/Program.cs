@@ -6,3 +6,10 @@ var data = Environment.GetEnvironmentVariable("DEVICE_DATA") ?? "device-data";
 var phone = Phone.Start(Path.GetFullPath(data), Console.WriteLine);
 string line;
 while ((line = Console.ReadLine()) != null && phone.Command(line)) { }
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>Read by the runtime: lets the made subclass above override an internal member.</summary>
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    class IgnoresAccessChecksToAttribute : Attribute { public IgnoresAccessChecksToAttribute(string assemblyName) { } }
+}
