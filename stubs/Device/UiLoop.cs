@@ -1,8 +1,9 @@
 // The phone's UI thread: one loop that runs what the app dispatches, its timers, and the
 // continuations of awaits started on it. It knows when the app is idle: nothing queued, no timer
-// running and no HTTP request under way.
+// running, no HTTP request under way and no task it started still running.
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using Microsoft.Maui.Dispatching;
 
 namespace Device;
@@ -35,6 +36,7 @@ class UiLoop : IDispatcher, IDispatcherProvider
     {
         _thread = new Thread(Run) { IsBackground = true, Name = "UI" };
         _thread.Start();
+        _taskEvents = new TaskEvents(this);
     }
 
     void Run()
@@ -80,7 +82,33 @@ class UiLoop : IDispatcher, IDispatcherProvider
 
     public void Invoke(Action action) => Invoke(() => { action(); return 0; });
 
-    bool Busy => Volatile.Read(ref _busy) > 0 || Volatile.Read(ref _timers) > 0 || Volatile.Read(ref _requests) > 0;
+    bool Busy => Volatile.Read(ref _busy) > 0 || Volatile.Read(ref _timers) > 0 || Volatile.Read(ref _requests) > 0 || !_tasks.IsEmpty;
+
+    // Tasks the app starts from the UI thread (its database calls run on the thread pool) count as
+    // work until they end: the runtime's task events (keywords Tasks and TaskStops) tell of both.
+    readonly ConcurrentDictionary<int, bool> _tasks = new();
+    readonly TaskEvents _taskEvents;
+
+    class TaskEvents : EventListener
+    {
+        UiLoop _loop;
+        public TaskEvents(UiLoop loop) { _loop = loop; }
+
+        protected override void OnEventSourceCreated(EventSource source)
+        {
+            if (source.Name == "System.Threading.Tasks.TplEventSource")
+                EnableEvents(source, EventLevel.Informational, (EventKeywords)0x42);
+        }
+
+        protected override void OnEventWritten(EventWrittenEventArgs e)
+        {
+            var loop = _loop;
+            if (loop == null || e.PayloadNames == null) return;
+            var id = e.PayloadNames.IndexOf("TaskID") is var i and >= 0 ? (int)e.Payload[i] : 0;
+            if (e.EventName == "TaskScheduled" && Thread.CurrentThread == loop._thread) loop._tasks[id] = true;
+            else if (e.EventName == "TaskCompleted") loop._tasks.TryRemove(id, out _);
+        }
+    }
 
     /// <summary>Waits until the app has been idle for a short while, or the time is up.</summary>
     public bool WaitIdle(TimeSpan max)
