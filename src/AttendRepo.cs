@@ -1155,6 +1155,7 @@ order by
         {
             tsSession.syncStatus = DL_READYTOSEND;
             await conn.InsertOrReplaceAsync(tsSession);
+            await conn.ExecuteAsync("delete from TsSessionStep where tsSessionId=?", tsSession.id);
         }
 
         public async Task TsSessionStepSave(Models.TsSessionStep tsSessionStep)
