@@ -104,11 +104,13 @@ namespace AttendMobile
         }
 
         /// <summary>
-        /// Marks the page for web view disposal only on a pop or pop-to-root. A plain push leaves
-        /// the view alive so it can be returned to.
+        /// Marks the page for web view disposal only on a pop or pop-to-root of this page. A plain
+        /// push leaves the view alive so it can be returned to, and so does a pop in another tab (a
+        /// page left on top of a tab gets no Disappearing when the tab changes, so it still listens).
         /// </summary>
         private void Current_Navigating(object? sender, ShellNavigatingEventArgs e)
         {
+            if (Shell.Current.CurrentPage != this) { return; }
             switch (e.Source)
             {
                 case ShellNavigationSource.Pop:
