@@ -96,8 +96,7 @@ namespace AttendMobile
             // notification.
             earnEdit.notifications[0].childId = earnEdit.earn.childId;
             earnEdit.notifications[0].isDeleted = false;
-            // This uses NotificationSave, while the contract edit page uses NotificationDTSave.
-            await App.Repo.NotificationSave(earnEdit.notifications[0]);
+            await App.Repo.NotificationDTSave(earnEdit.notifications[0]);
 
 
             App.Repo.NewDataForSync = true;
