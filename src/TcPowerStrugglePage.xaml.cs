@@ -39,8 +39,7 @@ public partial class TcPowerStrugglePage : AttendContentPage
                 await SaveTcPowerStruggle(ps);
                 break;
             case "CloseView":
-                // Closes as a modal, while saving closes with a normal pop.
-                await Navigation.PopModalAsync();
+                await Navigation.PopAsync();
                 break;
         }
     }

@@ -40,7 +40,7 @@ public partial class TcYouthCheckInPage : AttendContentPage
                 await SaveYouthCheckIn(yci);
                 break;
             case "CloseView":
-                await Navigation.PopModalAsync();
+                await Navigation.PopAsync();
                 break;
         }
     }
