@@ -48,7 +48,7 @@ public class AttendPage : AttendContentPage
 			case "TcEarnTrack": await Navigation.PushAsync(new TcEarnTrackPage()); break;
 			case "TcYouthCheckIn": await Navigation.PushAsync(new TcYouthCheckInPage(DateTime.Today)); break;
 			case "TcCaregiverCheckIn": await Navigation.PushAsync(new TcCaregiverCheckInPage(Guid.NewGuid(), true)); break;
-			case "TcPowerStruggle": await Navigation.PushAsync(new TcPowerStrugglePage(Guid.Empty)); break;
+			case "TcPowerStruggle": await Navigation.PushAsync(new TcPowerStrugglePage(Guid.NewGuid())); break;
 		}
 	}
 
