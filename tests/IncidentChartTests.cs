@@ -87,7 +87,7 @@ public class IncidentChartTests
         Assert.Equal($"LOAD {_backend.Url}/Media2/ViewMediaMobile/{AppState.UserId}/{jpg}", phone.Output.Last(l => l.StartsWith("LOAD ")));
         phone.Command(":back");
         phone.Command("DeleteIncident " + Sent.Confirm);
-        Assert.Equal("JS setIncidents(0, '[]');", phone.Output.Last());
+        Assert.Equal("JS setIncidents(0, '[]');", phone.Output.Last(l => l.StartsWith("JS ")));
     }
 
     [Fact]

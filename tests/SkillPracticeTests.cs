@@ -69,7 +69,7 @@ public class SkillPracticeTests
         phone.Command("PrevPage");
         phone.Command("FctSession " + session["id"]);
         phone.Command("DeleteSession " + Sent.Confirm);
-        Assert.Equal("JS renderFctSessionsJson(0, '[]');", phone.Output.Last());
+        Assert.Equal("JS renderFctSessionsJson(0, '[]');", phone.Output.Last(l => l.StartsWith("JS ")));
     }
 
     [Fact]
@@ -128,7 +128,7 @@ public class SkillPracticeTests
         Assert.Equal(new[] { "verbal" }, (await App.Repo.CD_TsPromptsGet(tsId)).Select(p => p.prompts));
         phone.Command("TsSession " + session["id"]);
         phone.Command("DeleteSession " + Sent.Confirm);
-        Assert.Equal("JS renderTsSessionsJson(0, '[]');", phone.Output.Last());
+        Assert.Equal("JS renderTsSessionsJson(0, '[]');", phone.Output.Last(l => l.StartsWith("JS ")));
     }
 }
 

@@ -57,7 +57,7 @@ public class TcToolTests
         phone.Command(":decline");
         phone.Command("DeleteBc " + Sent.Confirm);
         phone.Command("DeleteBc " + Sent.Confirm);
-        Assert.Equal("JS dataLoadedJson('[]');", phone.Output.Last());
+        Assert.Equal("JS dataLoadedJson('[]');", phone.Output.Last(l => l.StartsWith("JS ")));
         Assert.True((await App.Repo.NotificationGetForEntitiy(id)).isDeleted);
     }
 
@@ -91,7 +91,7 @@ public class TcToolTests
         phone.Command(":decline");
         phone.Command("DeleteEarn " + Sent.Confirm);
         phone.Command("DeleteEarn " + Sent.Confirm);
-        Assert.Equal("JS dataLoadedJson('[]');", phone.Output.Last());
+        Assert.Equal("JS dataLoadedJson('[]');", phone.Output.Last(l => l.StartsWith("JS ")));
     }
 
     [Fact]

@@ -61,7 +61,8 @@ namespace OtaliaStudios.TranscoderLib
             {
                 if (source == null) throw new InvalidOperationException("No data source was added");
                 var run = new FfmpegRun(source, outPath, video, audio, listener);
-                return new TranscodeJob(Task.Run(run.Run));
+                // One pool task from start to end, so the phone counts the whole transcode as work.
+                return new TranscodeJob(Task.Run(() => run.Run().GetAwaiter().GetResult()));
             }
         }
     }
