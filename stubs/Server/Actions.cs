@@ -123,7 +123,7 @@ public sealed partial class Store
             ["id"] = id, ["createdDateTime"] = D(DateTime.UtcNow), ["replyToMessageId"] = m.ReplyToMessageId.ToString(),
             ["isViewed"] = false, ["isDeleted"] = false, ["fromUserId"] = from.Id, ["fromUserName"] = Name(from),
             ["subject"] = m.Subject ?? "", ["body"] = m.Body ?? "", ["messageType"] = m.MessageType, ["toUserId"] = m.ToUserId,
-            ["toUserName"] = toName, ["displayOrder"] = 0, ["updateText"] = false,
+            ["toUserName"] = toName, ["displayOrder"] = L("m", "userMessages").Count + 1, ["updateText"] = false,
         });
         foreach (var f in m.Medias ?? [])
             Put("m", "userMessageMedias", new JsonObject { ["fileName"] = f.FileName, ["messageId"] = id, ["title"] = f.Title ?? "" });
