@@ -49,9 +49,10 @@ public class Phone : Android.Webkit.WebView.IEngine
     }
 
     /// <summary>
-    /// Installs the phone's parts and starts the app; returns once the app is idle.
+    /// Installs the phone's parts and starts the app; returns once the app is idle. A push
+    /// ("clickAction [title] [body]") starts it cold from that tapped notification.
     /// </summary>
-    public static Phone Start(string dataFolder, Action<string> print, string build = "560")
+    public static Phone Start(string dataFolder, Action<string> print, string build = "560", string push = null)
     {
         var phone = new Phone(print);
         Directory.CreateDirectory(dataFolder);
@@ -73,7 +74,7 @@ public class Phone : Android.Webkit.WebView.IEngine
             var application = new MainApplication();
             application.OnCreate();
             phone._context = new MauiContext(IPlatformApplication.Current.Services);
-            phone._activity = new MainActivity { Intent = new Android.Content.Intent("android.intent.action.MAIN") };
+            phone._activity = new MainActivity { Intent = push == null ? new Android.Content.Intent("android.intent.action.MAIN") : PushIntent(push) };
             phone._activity.PerformCreate(null);
             phone._window = (Window)Application.Current.Windows[0];
             phone.Attach(phone._window);
@@ -186,12 +187,17 @@ public class Phone : Android.Webkit.WebView.IEngine
     /// <summary>A tapped notification reaches the running app as a new intent of the activity.</summary>
     void Push(string rest)
     {
+        var intent = PushIntent(rest);
+        _ui.Invoke(() => _activity.PerformNewIntent(intent));
+    }
+
+    static Android.Content.Intent PushIntent(string rest)
+    {
         var parts = rest.Split(' ', 3);
-        var intent = new Android.Content.Intent()
+        return new Android.Content.Intent()
             .PutExtra("clickAction", parts[0])
             .PutExtra(Plugin.Firebase.CloudMessaging.FirebaseCloudMessagingImplementation.ExtraTitle, parts.Length > 1 ? parts[1] : "")
             .PutExtra(Plugin.Firebase.CloudMessaging.FirebaseCloudMessagingImplementation.ExtraBody, parts.Length > 2 ? parts[2] : "");
-        _ui.Invoke(() => _activity.PerformNewIntent(intent));
     }
 
     /// <summary>What the page's script does to send a message: jsBridge.postMessage(json).</summary>
