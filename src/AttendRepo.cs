@@ -3375,7 +3375,7 @@ si.DisplayOrder, si.DeactivatedDate
 
         public async Task<Models.Child> ChildGet(int id)
         {
-            return await conn.GetAsync<Models.Child>(id);
+            return await conn.FindAsync<Models.Child>(id);
         }
 
         public async Task ChildSave(Models.Child child)
@@ -3668,7 +3668,7 @@ si.DisplayOrder, si.DeactivatedDate
 
         public async Task<Models.FollowUp> FollowUpGet(int followUpId)
         {
-            return await conn.GetAsync<Models.FollowUp>(followUpId);
+            return await conn.FindAsync<Models.FollowUp>(followUpId);
         }
 
         /// <summary>
