@@ -417,8 +417,9 @@ namespace AttendMobile
             var coursesFolder = AppState.CourseFolder;
             var lang = AppState.Lang;
             // Example: course "c1", Spanish, lesson 7 gives "c1/index.html?lg=es&cp=mm&v=4&uc=7",
-            // relative to the course folder.
-            var file = $"{courseFolder}/index.html?lg={lang}&cp=mm&v=4&uc={parentLessonId}";
+            // relative to the course folder; a bookmarked page "abc" adds its route "#/lessons/abc".
+            var file = $"{courseFolder}/index.html?lg={lang}&cp=mm&v=4&uc={parentLessonId}"
+                + (string.IsNullOrEmpty(bookmarkPageId) ? "" : "#/lessons/" + bookmarkPageId);
 
             webView.LoadLocalFile("file://" + coursesFolder + "/",
                 file);
