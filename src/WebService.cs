@@ -549,7 +549,7 @@ public class WebService
                 foreach (var msg in result)
                 {
                     msg.syncStatus = 0;
-                    App.Repo.UserMessageInsert(msg);
+                    await App.Repo.UserMessageInsert(msg);
                 }
             }
         }
