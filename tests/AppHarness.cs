@@ -34,15 +34,20 @@ public sealed class Backend : IAsyncLifetime
 
     /// <summary>
     /// Starts the app on the phone with its own data folder, as a new process would: the app's
-    /// static state is set back to its start values first.
+    /// static state is set back to its start values first. A push starts it from that tapped
+    /// notification.
     /// </summary>
-    public Phone StartPhone(string dataFolder = null, string build = "560")
+    public Phone StartPhone(string dataFolder = null, string build = "560", string push = null)
     {
         Environment.SetEnvironmentVariable("SERVER_URL", Url);
         foreach (var (field, value) in InitialAppState)
             field.SetValue(null, value is Array array ? array.Clone() : value);
+        // So is the messaging plug-in's: no handlers of an earlier app, no token of an earlier phone.
+        var messaging = Plugin.Firebase.CloudMessaging.CrossFirebaseCloudMessaging.Current;
+        foreach (var f in messaging.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => !f.IsInitOnly))
+            f.SetValue(messaging, null);
         dataFolder ??= Path.Combine(Path.GetTempPath(), "attend-tests", Guid.NewGuid().ToString("N"));
-        return Phone.Start(dataFolder, null, build);
+        return Phone.Start(dataFolder, null, build, push);
     }
 
     /// <summary>
@@ -66,6 +71,10 @@ public sealed class Backend : IAsyncLifetime
     }
 
     public const string Password = "Secret123";
+
+    /// <summary>Lets the app's next sync start at once, as when its 5-second pause is over.</summary>
+    public static void SyncPauseOver() => typeof(WebService).GetField("_localLastSync", BindingFlags.NonPublic | BindingFlags.Instance)
+        .SetValue(App.WebService, DateTime.MinValue);
 }
 
 [CollectionDefinition("app")]
