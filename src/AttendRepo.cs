@@ -3376,7 +3376,7 @@ si.DisplayOrder, si.DeactivatedDate
 
         public async Task<Models.Child> ChildGet(int id)
         {
-            return await conn.GetAsync<Models.Child>(id);
+            return await conn.FindAsync<Models.Child>(id);
         }
 
         public async Task ChildSave(Models.Child child)
@@ -3670,7 +3670,7 @@ si.DisplayOrder, si.DeactivatedDate
 
         public async Task<Models.FollowUp> FollowUpGet(int followUpId)
         {
-            return await conn.GetAsync<Models.FollowUp>(followUpId);
+            return await conn.FindAsync<Models.FollowUp>(followUpId);
         }
 
         /// <summary>
