@@ -90,7 +90,7 @@ public class Phone : Android.Webkit.WebView.IEngine
     {
         if (element is Page or Window && element.Handler == null)
         {
-            IElementHandler handler = element is Window ? new WindowRenderer() : new PageRenderer();
+            IElementHandler handler = element is Window ? new WindowRenderer() : element is NavigationPage ? new NavigationRenderer() : new PageRenderer();
             handler.SetMauiContext(element is Window ? new MauiContext(new AlertServices(_context.Services, this)) : _context);
             element.Handler = handler;
         }
@@ -252,6 +252,17 @@ public class Phone : Android.Webkit.WebView.IEngine
     class PageRenderer : ViewHandler<IView, object>
     {
         public PageRenderer() : base(new PropertyMapper<IView, PageRenderer>()) { }
+        protected override object CreatePlatformView() => new object();
+    }
+
+    /// <summary>A navigation page's renderer: it does each navigation it is asked for at once.</summary>
+    class NavigationRenderer : ViewHandler<IStackNavigationView, object>
+    {
+        public NavigationRenderer() : base(new PropertyMapper<IStackNavigationView, NavigationRenderer>(ViewMapper),
+            new CommandMapper<IStackNavigationView, NavigationRenderer>(ViewCommandMapper)
+            {
+                [nameof(IStackNavigation.RequestNavigation)] = (h, view, request) => view.NavigationFinished(((NavigationRequest)request).NavigationStack),
+            }) { }
         protected override object CreatePlatformView() => new object();
     }
 
