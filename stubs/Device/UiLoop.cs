@@ -1,6 +1,6 @@
 // The phone's UI thread: one loop that runs what the app dispatches, its timers, and the
 // continuations of awaits started on it. It knows when the app is idle: nothing queued, no timer
-// running, no HTTP request under way and no task running on the thread pool.
+// running, no HTTP request under way and no task it started from the UI thread unfinished.
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Diagnostics.Tracing;
@@ -15,7 +15,7 @@ class UiLoop : IDispatcher, IDispatcherProvider
     int _busy;
     int _timers;
     static int _requests;
-    static readonly TaskEvents _tasks = new();
+    readonly TaskEvents _tasks;
     public Action AfterWork;
     public Action<Exception> OnError;
 
@@ -36,6 +36,7 @@ class UiLoop : IDispatcher, IDispatcherProvider
     public UiLoop()
     {
         _thread = new Thread(Run) { IsBackground = true, Name = "UI" };
+        _tasks = new TaskEvents(_thread);
         _thread.Start();
     }
 
@@ -83,7 +84,7 @@ class UiLoop : IDispatcher, IDispatcherProvider
     public void Invoke(Action action) => Invoke(() => { action(); return 0; });
 
     bool Busy => Volatile.Read(ref _busy) > 0 || Volatile.Read(ref _timers) > 0 || Volatile.Read(ref _requests) > 0
-        || _tasks.Running > 0 || ThreadPool.PendingWorkItemCount > 0;
+        || _tasks.Unfinished > 0;
 
     /// <summary>Waits until the app has been idle for a short while, or the time is up.</summary>
     public bool WaitIdle(TimeSpan max)
@@ -156,25 +157,26 @@ class UiLoop : IDispatcher, IDispatcherProvider
         }
     }
 
-    /// <summary>Counts the tasks running on the pool, such as the database calls the app awaits; a
-    /// long-running task (a worker thread of its own) is left out.</summary>
+    /// <summary>Counts the tasks started from the UI thread that have not finished, such as the
+    /// database calls the app awaits; a long-running task (a worker thread of its own) is left out.</summary>
     class TaskEvents : EventListener
     {
-        readonly ConcurrentDictionary<int, bool> _long = new(), _running = new();
-        public int Running => _running.Count;
+        readonly ConcurrentDictionary<int, bool> _unfinished = new();
+        readonly Thread _ui;
+        public TaskEvents(Thread ui) { _ui = ui; }
+        public int Unfinished => _unfinished.Count;
 
         protected override void OnEventSourceCreated(EventSource source)
         {
-            // Keywords TaskTransfer, Tasks and TaskStops: TaskScheduled (7), TaskStarted (8), TaskCompleted (9).
+            // Keywords TaskTransfer, Tasks and TaskStops: TaskScheduled (7) and TaskCompleted (9).
             if (source.Name == "System.Threading.Tasks.TplEventSource") EnableEvents(source, EventLevel.Informational, (EventKeywords)0x43);
         }
 
         protected override void OnEventWritten(EventWrittenEventArgs e)
         {
-            var id = (int)e.Payload[2];
-            if (e.EventId == 7 && ((int)e.Payload[4] & (int)TaskCreationOptions.LongRunning) != 0) _long[id] = true;
-            else if (e.EventId == 8 && !_long.TryRemove(id, out _)) _running[id] = true;
-            else if (e.EventId == 9) _running.TryRemove(id, out _);
+            if (e.EventId == 7 && Thread.CurrentThread == _ui && ((int)e.Payload[4] & (int)TaskCreationOptions.LongRunning) == 0)
+                _unfinished[(int)e.Payload[2]] = true;
+            else if (e.EventId == 9) _unfinished.TryRemove((int)e.Payload[2], out _);
         }
     }
 
