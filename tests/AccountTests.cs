@@ -58,7 +58,7 @@ public class AccountTests
         phone.Command("GetStartStatus");
         phone.Command(Login(other, "Wrong1234"));
         Assert.Equal("JS loginFailed();", phone.Output.Last());
-        Local.Unthrottle();
+        Backend.SyncPauseOver();
         phone.Command(Login(other));
         phone.Command("AcceptEula");
 

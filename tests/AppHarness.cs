@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Text.Json.Nodes;
 using AttendMobile;
 using AttendMobile.StubServer;
 using Device;
@@ -40,6 +41,7 @@ public sealed class Backend : IAsyncLifetime
     public Phone StartPhone(string dataFolder = null, string build = "560", string push = null)
     {
         Environment.SetEnvironmentVariable("SERVER_URL", Url);
+        Phone.End();
         foreach (var (field, value) in InitialAppState)
             field.SetValue(null, value is Array array ? array.Clone() : value);
         // So is the messaging plug-in's: no handlers of an earlier app, no token of an earlier phone.
@@ -67,7 +69,7 @@ public sealed class Backend : IAsyncLifetime
         }));
         phone.Command("RequestNotifcation");
         phone.Command("AcceptEula");
-        if (!phone.Top.GetType().Name.EndsWith("Page") || phone.Top is StartPage)
+        if (!phone.Top.GetType().Name.EndsWith("Page") || phone.Top is StartPage or DownloadPage)
             throw new InvalidOperationException("Not signed in:\n" + string.Join("\n", phone.Output));
         return phone;
     }
@@ -81,3 +83,18 @@ public sealed class Backend : IAsyncLifetime
 
 [CollectionDefinition("app")]
 public class AppCollection : ICollectionFixture<Backend> { }
+
+/// <summary>Reads what the app sent to its page.</summary>
+static class Sent
+{
+    public const string Confirm = "{\"title\":\"Delete\",\"message\":\"Sure?\",\"accept\":\"Yes\",\"cancel\":\"No\"}";
+
+    /// <summary>The first quoted argument of the last call of the page's function fn, as JSON.</summary>
+    public static JsonNode Json(this Phone phone, string fn)
+    {
+        var line = phone.Output.Last(l => l.StartsWith($"JS {fn}("));
+        int start = line.IndexOf('\'') + 1, end = start;
+        while (line[end] != '\'' || line[end - 1] == '\\') end++;
+        return JsonNode.Parse(line[start..end].Replace("\\'", "'").Replace("\\\\", "\\"));
+    }
+}

@@ -11,12 +11,7 @@ namespace AttendMobile.Tests;
 static class Js
 {
     /// <summary>The JSON in quotes of the last script that called fn.</summary>
-    public static JsonElement Last(Phone phone, string fn)
-    {
-        var line = phone.Output.Last(l => l.StartsWith("JS " + fn + "("));
-        var json = line[(line.IndexOf('\'') + 1)..line.LastIndexOf('\'')].Replace("\\'", "'").Replace("\\\\", "\\");
-        return JsonDocument.Parse(json).RootElement;
-    }
+    public static JsonElement Last(Phone phone, string fn) => JsonSerializer.SerializeToElement(phone.Json(fn));
 
     public static string Id(this JsonElement e, string name = "id") => e.GetProperty(name).GetString();
 

@@ -1,4 +1,3 @@
-using System.Text.Json.Nodes;
 using AttendMobile.Models;
 using Device;
 using Xunit;
@@ -129,20 +128,5 @@ public class SkillPracticeTests
         phone.Command("TsSession " + session["id"]);
         phone.Command("DeleteSession " + Sent.Confirm);
         Assert.Equal("JS renderTsSessionsJson(0, '[]');", phone.Output.Last(l => l.StartsWith("JS ")));
-    }
-}
-
-/// <summary>Reads what the app sent to its page.</summary>
-static class Sent
-{
-    public const string Confirm = "{\"title\":\"Delete\",\"message\":\"Sure?\",\"accept\":\"Yes\",\"cancel\":\"No\"}";
-
-    /// <summary>The first quoted argument of the last call of the page's function fn, as JSON.</summary>
-    public static JsonNode Json(this Phone phone, string fn)
-    {
-        var line = phone.Output.Last(l => l.StartsWith($"JS {fn}("));
-        int start = line.IndexOf('\'') + 1, end = start;
-        while (line[end] != '\'' || line[end - 1] == '\\') end++;
-        return JsonNode.Parse(line[start..end].Replace("\\'", "'").Replace("\\\\", "\\"));
     }
 }

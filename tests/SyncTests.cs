@@ -1,5 +1,4 @@
 using System.Net.Http.Json;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using AttendMobile.StubServer;
 using Device;
@@ -53,12 +52,9 @@ static class Local
     /// </summary>
     public static void SyncAgain(Phone phone)
     {
-        Unthrottle();
+        Backend.SyncPauseOver();
         phone.Command(":resume");
     }
-
-    public static void Unthrottle() =>
-        typeof(WebService).GetField("_localLastSync", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(App.WebService, DateTime.MinValue);
 
     static SQLiteConnection Open() => new(Path.Combine(FileSystem.AppDataDirectory, "ab.db3"));
 

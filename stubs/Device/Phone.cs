@@ -56,7 +56,7 @@ public class Phone : Android.Webkit.WebView.IEngine
     {
         var phone = new Phone(print);
         Directory.CreateDirectory(dataFolder);
-        phone._ui.StopTimers();
+        End();
         DispatcherProvider.SetCurrent(phone._ui);
         Essentials.Install(typeof(Preferences), "SetDefault", new FilePreferences(Path.Combine(dataFolder, "preferences.json")));
         Essentials.Install(typeof(FileSystem), "SetCurrent", new DeviceFileSystem(dataFolder));
@@ -85,6 +85,13 @@ public class Phone : Android.Webkit.WebView.IEngine
     }
 
     public void WaitIdle() => _ui.WaitIdle(TimeSpan.FromSeconds(30));
+
+    /// <summary>The app's process ends: none of its timers fires any more, and its work under way finishes.</summary>
+    public static void End()
+    {
+        Loop.StopTimers();
+        Loop.WaitIdle(TimeSpan.FromSeconds(30));
+    }
 
     /// <summary>Gives the window or page a renderer, so that alerts and navigation reach the phone.</summary>
     void Attach(Element element)
