@@ -56,7 +56,6 @@ public class Phone : Android.Webkit.WebView.IEngine
     {
         var phone = new Phone(print);
         Directory.CreateDirectory(dataFolder);
-        End();
         DispatcherProvider.SetCurrent(phone._ui);
         Essentials.Install(typeof(Preferences), "SetDefault", new FilePreferences(Path.Combine(dataFolder, "preferences.json")));
         Essentials.Install(typeof(FileSystem), "SetCurrent", new DeviceFileSystem(dataFolder));
