@@ -26,6 +26,9 @@ public static class ServerApp
         var store = new Store(builder.Configuration["DataDir"] ?? Path.Combine(builder.Environment.ContentRootPath, "data"));
         builder.Services.AddSingleton(store);
         var app = builder.Build();
+        // A phone's network never answers at once. Without a short delay, an answer from a server
+        // in the same process can arrive before the app awaits it, which no phone would see.
+        app.Use(async (context, next) => { await Task.Delay(5); await next(); });
         Api.Map(app, store);
         return app;
     }
