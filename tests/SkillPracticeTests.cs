@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using AttendMobile.Models;
 using Device;
 using Xunit;
@@ -74,7 +75,8 @@ public class SkillPracticeTests
     [Fact]
     public void TaskSequencesAreAddedWithStepsEditedAndDeleted()
     {
-        var phone = _backend.SignedInPhone();
+        var email = $"t{Guid.NewGuid():N}@example.org";
+        var phone = _backend.SignedInPhone(email: email);
         phone.Command(":tab 1");
         phone.Command("Tss");
         phone.Command("GetTSS");
@@ -84,13 +86,17 @@ public class SkillPracticeTests
         phone.Command($"SaveTS {{\"id\":\"{id}\",\"childId\":{AppState.SelectedChildId},\"tsName\":\"Brush teeth\",\"steps\":[{{\"number\":1,\"text\":\"Wet brush\"}},{{\"number\":2,\"text\":\"Brush\"}}]}}");
         phone.Command("AddTS");
         phone.Command($"SaveTS {{\"id\":\"bbbbbbbb-0000-0000-0000-000000000002\",\"childId\":{AppState.SelectedChildId},\"tsName\":\"Get dressed\",\"steps\":[{{\"number\":1,\"text\":\"Shirt\"}}]}}");
+        Local.SyncAgain(phone);
         phone.Command("EditTS " + id);
         phone.Command("GetTS");
         Assert.Equal(2, phone.Json("tsLoadedJson")["ts"]["steps"].AsArray().Count);
-        phone.Command($"SaveTS {{\"id\":\"{id}\",\"childId\":{AppState.SelectedChildId},\"tsName\":\"Brush teeth\",\"steps\":[{{\"number\":1,\"text\":\"Wet brush\"}},{{\"number\":2,\"text\":\"Brush\"}},{{\"number\":3,\"text\":\"Rinse\"}}]}}");
+        phone.Command($"SaveTS {{\"id\":\"{id}\",\"childId\":{AppState.SelectedChildId},\"tsName\":\"Brush teeth\",\"steps\":[{{\"number\":1,\"text\":\"Wet brush\"}},{{\"number\":2,\"text\":\"Rinse\"}}]}}");
+        Local.SyncAgain(phone);
         phone.Command("EditTS " + id);
         phone.Command("GetTS");
-        Assert.Equal("Rinse", (string)phone.Json("tsLoadedJson")["ts"]["steps"][2]["text"]);
+        Assert.Equal("Rinse", (string)phone.Json("tsLoadedJson")["ts"]["steps"][1]["text"]);
+        var steps = new OtherDevice(_backend, email).Sync(new JsonObject())["tsSteps"].AsArray().Where(s => (string)s["tsId"] == id);
+        Assert.Equal(new[] { "Wet brush", "Rinse" }, steps.OrderBy(s => (int)s["number"]).Select(s => (string)s["text"]));
         phone.Command("DeleteTSConfirm " + Sent.Confirm);
 
         var ts = Assert.Single(phone.Json("dataLoadedJson")["tss"].AsArray());

@@ -12,7 +12,8 @@ public class TcToolTests
     [Fact]
     public async Task ABehaviourContractIsSetUpScoredAndDeletedWithItsReminder()
     {
-        var phone = _backend.SignedInPhone();
+        var email = $"c{Guid.NewGuid():N}@example.org";
+        var phone = _backend.SignedInPhone(email: email);
         phone.Command(":tab 1");
         phone.Command("TcBehContract");
         phone.Command("LoadData");
@@ -26,12 +27,17 @@ public class TcToolTests
             return $"SaveBehContract {{\"behaviorContract\":{bc.ToJsonString()},\"notifications\":[{{\"type\":30,\"entityId\":\"{id}\",\"isActive\":{(remind ? "true" : "false")},\"time\":480}}]}}";
         }
         bc["behavior"] = "Homework"; bc["reward"] = "Park";
-        phone.Command(Save(true, "Start", "Finish"));
+        phone.Command(Save(true, "Start", "Plan", "Check", "Finish"));
+        Local.SyncAgain(phone);
         phone.Command("BehContractEdit " + id);
         phone.Command("LoadData");
         Assert.True((bool)phone.Json("dataLoadedJson")["notifications"][0]["isActive"]);
         bc = phone.Json("dataLoadedJson")["behaviorContract"].AsObject();
         phone.Command(Save(true, "Start", "Check", "Finish"));
+        Local.SyncAgain(phone);
+        var items = new OtherDevice(_backend, email).Sync(new JsonObject())["childListItems"].AsArray();
+        Assert.Equal(new[] { "Start", "Check", "Finish" }, items.Where(i => (string)i["childListId"] == (string)bc["steps"]["id"])
+            .OrderBy(i => (int)i["sortOrder"]).Select(i => (string)i["itemValue"]));
 
         phone.Command(":tab 2");
         phone.Command("TcBehContractTrack");
@@ -204,7 +210,8 @@ public class TcToolTests
     [Fact]
     public void InvSuitItemsAreAddedToTheRedAndGreenListsEditedAndDeleted()
     {
-        var phone = _backend.SignedInPhone();
+        var email = $"i{Guid.NewGuid():N}@example.org";
+        var phone = _backend.SignedInPhone(email: email);
         phone.Command(":tab 1");
         phone.Command("TcInvSuit");
         phone.Command("GetChildInvSuit");
@@ -220,6 +227,7 @@ public class TcToolTests
             phone.Command("ChildListItemSave " + item.ToJsonString());
         }
         Assert.Equal(new[] { 9999, 10000 }, phone.Json("redBallsJson")["listItems"].AsArray().Select(i => (int)i["sortOrder"]));
+        Local.SyncAgain(phone);
         phone.Command("EditRedBall " + ids[0]);
         phone.Command("LoadChildListItem");
         var edited = phone.Json("dataLoadedJson")["childListItem"].AsObject();
@@ -233,5 +241,8 @@ public class TcToolTests
 
         Assert.Equal("Yelling loud", (string)Assert.Single(phone.Json("redBallsJson")["listItems"].AsArray())["itemValue"]);
         Assert.Equal("Shared toys", (string)Assert.Single(phone.Json("greenBallsJson")["listItems"].AsArray())["itemValue"]);
+        Local.SyncAgain(phone);
+        var items = new OtherDevice(_backend, email).Sync(new JsonObject())["childListItems"].AsArray();
+        Assert.Equal(new[] { "Shared toys", "Yelling loud" }, items.Select(i => (string)i["itemValue"]).Order());
     }
 }

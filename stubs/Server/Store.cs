@@ -327,6 +327,14 @@ public sealed partial class Store
                 mine.Remove(k);
             Put($"u{a.Id}", "parent", mine, dev);
         }
+        // A parent row comes with all of its rows, so the ones stored before are replaced.
+        foreach (var (child, parent, fk) in Relations)
+        {
+            if (req[parent] is not JsonArray sent || !Specs.Single(s => s.Name == parent).FromDevice) continue;
+            var ids = sent.OfType<JsonObject>().Select(r => V(r[Keys[parent][0]])).ToHashSet();
+            var rows = L($"f{a.FamilyId}", child);
+            foreach (var key in rows.Where(r => ids.Contains(V(r.Value.Data[fk]))).Select(r => r.Key).ToList()) rows.Remove(key);
+        }
         foreach (var (name, scope, _, fromDevice) in Specs)
         {
             if (!fromDevice || req[name] is not JsonArray rows) continue;
