@@ -55,7 +55,6 @@ public class PlanPage : AttendContentPage
 	{
 		var planData = new
 		{
-			child = await App.Repo.ChildGetSelected(),
 			setupReinforcers = await App.Repo.SetupReinforcersInEnabled(),
 			visualSchedule = await App.Repo.VisualScheduleEnabled(),
 			tokenEconomy = await App.Repo.TokenEconomyEnabled()

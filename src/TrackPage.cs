@@ -50,7 +50,6 @@ public class TrackPage : AttendContentPage
 	{
 		var trackData = new
 		{
-			child = await App.Repo.ChildGetSelected(),
 			incidents = await App.Repo.IncidentsActive(),
 			checkIn = await App.Repo.CheckInActive()
 		};

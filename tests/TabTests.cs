@@ -35,6 +35,7 @@ public class TabTests
             phone.Command(":back");
         }
         Assert.DoesNotContain(phone.Output, l => l.StartsWith("ERROR"));
+        Assert.DoesNotContain(phone.Output, l => (l.StartsWith("JS setPlanData(") || l.StartsWith("JS setTrackData(")) && l.Contains("\"child\""));
     }
 
     [Fact]
