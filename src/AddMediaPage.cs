@@ -82,7 +82,7 @@ public class AddMediaPage : AttendContentPage
 			using var sourceStream = await r.OpenReadAsync();
 			var pFileName = $"{AppState.UserId}_{Guid.NewGuid():N}.jpg";
 			var outFileNameAndPath = Path.Combine(AppState.UiFolder, pFileName);
-			using (FileStream localFileStream = File.OpenWrite(localFilePath))
+			using (FileStream localFileStream = File.Create(localFilePath))
 			{
 				await sourceStream.CopyToAsync(localFileStream);
 				localFileStream.Close();
@@ -113,7 +113,7 @@ public class AddMediaPage : AttendContentPage
 					// is not called.
 					if (!uf2.success)
 					{
-						var jsErr = "fileError('" + uf2.errorMessage + "');";
+						var jsErr = "fileError('" + JsonUtil.SafeJson(uf2.errorMessage) + "');";
 						ExecJS(jsErr);
 						return;
 					}
@@ -126,6 +126,7 @@ public class AddMediaPage : AttendContentPage
 					}
 				} else {
 					AbConsole.Log("MEDIA", "Shrunk falid");
+					DisplayAlert("ERROR", "The photo could not be shrunk", "OK");
 				}
 
 				// The cache copy is deleted after a success or a failed shrink, but not when the
@@ -140,13 +141,13 @@ public class AddMediaPage : AttendContentPage
 	/// </summary>
 	private async Task PickVideo()
 	{
-		var options = new MediaPickerOptions { Title = "Pick a Photo" };
+		var options = new MediaPickerOptions { Title = "Pick a Video" };
 		var r = await MediaPicker.Default.PickVideoAsync(options);
 		if (r != null)
 		{
 			var localFilePath =  Path.Combine(FileSystem.CacheDirectory, r.FileName);
 			using var sourceStream = await r.OpenReadAsync();
-			using (var localFileStream = File.OpenWrite(localFilePath))
+			using (var localFileStream = File.Create(localFilePath))
 			{
 
 				await sourceStream.CopyToAsync(localFileStream);
@@ -178,7 +179,7 @@ public class AddMediaPage : AttendContentPage
 					var uv2 = await UploadHelper.UploadMediaFile2(outFileNameAndPath, pFileName);
 					if (!uv2.success)
 					{
-						var vidErrorMobile = "fileError('" + uv2.errorMessage + "');";
+						var vidErrorMobile = "fileError('" + JsonUtil.SafeJson(uv2.errorMessage) + "');";
 						ExecJS(vidErrorMobile);
 						return;
 					}

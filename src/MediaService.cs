@@ -46,8 +46,7 @@ namespace AttendMobile
 		public async Task<bool> ShrinkImageJpgAsync(string fileNameAndPath, string outFileNameAndPath)
         {
             // 600f is passed as the size limit to the shared resizer.
-            ImageResizerStatic.ShrinkImage(fileNameAndPath, outFileNameAndPath, 600f);
-            return true;
+            return ImageResizerStatic.ShrinkImage(fileNameAndPath, outFileNameAndPath, 600f);
         }
 	}
 }

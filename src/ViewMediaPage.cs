@@ -50,7 +50,7 @@ public class ViewMediaPage : AttendContentPage
 
     public void GetMediaFile() {
         int mediaType = FileUtils.MediaTypeForFile(_fileName);
-        var build = $"showMedia({mediaType}, '{_fileName}',  true);";
+        var build = $"showMedia({mediaType}, '{JsonUtil.SafeJson(_fileName)}',  true);";
         ExecJS(build);
     }
 }
@@ -104,7 +104,9 @@ public static class ImageResizerStatic {
         if (roateDeg != 0) {
             Android.Graphics.Matrix matrix = new Android.Graphics.Matrix();
             matrix.PreRotate(roateDeg);
-            resizedImage = Android.Graphics.Bitmap.CreateBitmap(resizedImage, 0, 0, resizedImage.Width, resizedImage.Height, matrix, false);
+            var rotatedImage = Android.Graphics.Bitmap.CreateBitmap(resizedImage, 0, 0, resizedImage.Width, resizedImage.Height, matrix, false);
+            resizedImage.Recycle();
+            resizedImage = rotatedImage;
             matrix.Dispose();
             matrix = null;
         }

@@ -31,6 +31,12 @@ public class IncidentChartTests
         return file;
     }
 
+    static int VideoBitRate(string file)
+    {
+        var probe = Process.Start(new ProcessStartInfo("ffprobe", $"-v error -select_streams v:0 -show_entries stream=bit_rate -of csv=p=0 {file}") { RedirectStandardOutput = true })!;
+        return int.Parse(probe.StandardOutput.ReadToEnd());
+    }
+
     [Fact]
     public async Task AnIncidentKeepsItsUploadedPhotoAndDropsTheRemovedVideo()
     {
@@ -45,12 +51,22 @@ public class IncidentChartTests
         phone.Command(":pick " + Photo());
         phone.Command("AddImage");
         phone.Command("GetTitleAndDoPick");
+        var damaged = Path.Combine(Media, "damaged.mp4");
+        File.WriteAllText(damaged, "not a video");
+        phone.Command(":pick " + damaged);
+        phone.Command("AddVideo");
+        phone.Command("GetTitleAndDoPick");
+        var alert = phone.Output.Last(l => l.StartsWith("ALERT "));
+        Assert.StartsWith("ALERT ERROR | The conver faild: ", alert);
+        Assert.DoesNotContain("Could not find file", alert);
+        phone.Command("Cancel");
         phone.Command(":pick " + Video());
         phone.Command("AddVideo");
         phone.Command("GetTitleAndDoPick");
         var added = phone.Output.Where(l => l.StartsWith("JS mediaAdded(")).Select(l => l.Split('\'')[1]).ToList();
         string jpg = added[0], mp4 = added[1];
         Assert.Equal("JS mediaAdded(2, '" + mp4 + "');", phone.Output.Last(l => l.StartsWith("JS mediaAdded(")));
+        Assert.True(VideoBitRate(Path.Combine(AppState.UiFolder, mp4)) > 100_000);
         incident["childId"] = AppState.SelectedChildId; incident["childBehaviorId"] = hitting.ToString(); incident["intensityId"] = 4;
         JsonNode Medias(params string[] files) => new JsonArray(files.Select(f => (JsonNode)new JsonObject { ["fileName"] = f, ["type"] = FileUtils.MediaTypeForFile(f) }).ToArray());
         incident["medias"] = Medias(jpg, mp4);

@@ -51,6 +51,7 @@ namespace AttendMobile.PlatformUtils
         {
             string _assetPath;
             SemaphoreSlim _semaphore;
+            Exception _error;
             public Action<double> videoProgress;
 
             public string OutputPath { get; set; }
@@ -68,19 +69,19 @@ namespace AttendMobile.PlatformUtils
                 // The output is scaled so neither side exceeds 720.
                 var mine = new DefaultVideoStrategy.Builder()
                     .AddResizer(new AtMostResizer(720, 720))
-                    .BitRate(4096)
+                    .BitRate(4096 * 1000)
                     .FrameRate(30)
                     .KeyFrameInterval(3f)
                     .Build();
                 var theirs = new DefaultVideoStrategy.Builder()
                     .AddResizer(new ExactResizer(720, 1280))
-                    .BitRate(4096)
+                    .BitRate(4096 * 1000)
                     .FrameRate(40)
                     .KeyFrameInterval(3f)
                     .Build();
                 var audioStrategy = new DefaultAudioStrategy.Builder()
                     .SampleRate(44100)
-                    .BitRate(96)
+                    .BitRate(96 * 1000)
                     .Build();
 
                 // Takes the only permit, so the wait after Transcode blocks until a finish
@@ -94,12 +95,14 @@ namespace AttendMobile.PlatformUtils
                           .SetListener(this)
                           .Transcode();
                 // Completed, failed and canceled all release the permit, so this returns in every
-                // case; the caller cannot tell which one happened.
+                // case; a failure or cancel is then thrown to the caller.
                 await _semaphore.WaitAsync();
+                if (_error != null) throw _error;
             }
 
             public void OnTranscodeCanceled()
             {
+                _error = new OperationCanceledException("The transcode was canceled");
                 _semaphore.Release();
             }
 
@@ -110,6 +113,7 @@ namespace AttendMobile.PlatformUtils
 
             public void OnTranscodeFailed(Throwable exception)
             {
+                _error = exception;
                 _semaphore.Release();
             }
 

@@ -6,17 +6,17 @@ namespace OtaliaStudios.TranscoderLib.Strategy
 {
     public sealed class DefaultVideoStrategy
     {
-        DefaultVideoStrategy(IReadOnlyList<IResizer> resizers, long bitRateKbps, int frameRate, float keyFrameInterval)
+        DefaultVideoStrategy(IReadOnlyList<IResizer> resizers, long bitRate, int frameRate, float keyFrameInterval)
         {
             Resizers = resizers;
-            BitRateKbps = bitRateKbps;
+            BitRate = bitRate;
             FrameRate = frameRate;
             KeyFrameInterval = keyFrameInterval;
         }
 
         public IReadOnlyList<IResizer> Resizers { get; }
-        /// <summary>Video bit rate in kbit/s; 0 leaves it to the encoder.</summary>
-        public long BitRateKbps { get; }
+        /// <summary>Video bit rate in bit/s; 0 leaves it to the encoder.</summary>
+        public long BitRate { get; }
         /// <summary>Output frames per second; 0 keeps the source's.</summary>
         public int FrameRate { get; }
         /// <summary>Seconds between key frames; 0 leaves it to the encoder.</summary>
@@ -42,7 +42,7 @@ namespace OtaliaStudios.TranscoderLib.Strategy
                 return this;
             }
 
-            public Builder BitRate(long kbps) { bitRate = kbps; return this; }
+            public Builder BitRate(long bitsPerSecond) { bitRate = bitsPerSecond; return this; }
             public Builder FrameRate(int fps) { frameRate = fps; return this; }
             public Builder KeyFrameInterval(float seconds) { keyFrameInterval = seconds; return this; }
             public DefaultVideoStrategy Build() => new(resizers.ToList(), bitRate, frameRate, keyFrameInterval);
@@ -51,16 +51,16 @@ namespace OtaliaStudios.TranscoderLib.Strategy
 
     public sealed class DefaultAudioStrategy
     {
-        DefaultAudioStrategy(int sampleRate, long bitRateKbps)
+        DefaultAudioStrategy(int sampleRate, long bitRate)
         {
             SampleRate = sampleRate;
-            BitRateKbps = bitRateKbps;
+            BitRate = bitRate;
         }
 
         /// <summary>Output sample rate in Hz; 0 keeps the source's.</summary>
         public int SampleRate { get; }
-        /// <summary>Audio bit rate in kbit/s; 0 leaves it to the encoder.</summary>
-        public long BitRateKbps { get; }
+        /// <summary>Audio bit rate in bit/s; 0 leaves it to the encoder.</summary>
+        public long BitRate { get; }
 
         public sealed class Builder
         {
@@ -68,7 +68,7 @@ namespace OtaliaStudios.TranscoderLib.Strategy
             long bitRate;
 
             public Builder SampleRate(int hz) { sampleRate = hz; return this; }
-            public Builder BitRate(long kbps) { bitRate = kbps; return this; }
+            public Builder BitRate(long bitsPerSecond) { bitRate = bitsPerSecond; return this; }
             public DefaultAudioStrategy Build() => new(sampleRate, bitRate);
         }
     }

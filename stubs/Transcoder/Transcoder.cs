@@ -170,7 +170,7 @@ namespace OtaliaStudios.TranscoderLib
                     var (width, height) = video.OutputSize(probe.Width, probe.Height);
                     args.AddRange(["-vf", $"scale={width}:{height}"]);
                     if (video.FrameRate > 0) args.AddRange(["-r", video.FrameRate.ToString(CultureInfo.InvariantCulture)]);
-                    if (video.BitRateKbps > 0) args.AddRange(["-b:v", $"{video.BitRateKbps}k"]);
+                    if (video.BitRate > 0) args.AddRange(["-b:v", video.BitRate.ToString(CultureInfo.InvariantCulture)]);
                     if (video.KeyFrameInterval > 0)
                         args.AddRange(["-force_key_frames", $"expr:gte(t,n_forced*{video.KeyFrameInterval.ToString(CultureInfo.InvariantCulture)})"]);
                 }
@@ -183,7 +183,7 @@ namespace OtaliaStudios.TranscoderLib
             if (audio != null)
             {
                 if (audio.SampleRate > 0) args.AddRange(["-ar", audio.SampleRate.ToString(CultureInfo.InvariantCulture)]);
-                if (audio.BitRateKbps > 0) args.AddRange(["-b:a", $"{audio.BitRateKbps}k"]);
+                if (audio.BitRate > 0) args.AddRange(["-b:a", audio.BitRate.ToString(CultureInfo.InvariantCulture)]);
             }
             args.AddRange(["-movflags", "+faststart", "-f", "mp4", "-progress", "pipe:1", "-nostats", outPath]);
 
