@@ -124,17 +124,14 @@ namespace AttendMobile
         }
         public void DisposeWebView()
         {
-            // This dereferences the web view without a check, so calling it twice, once the field
-            // is already null, throws.
-            webView.DisposeWebView();
-            if (webView != null) { webView = null; }
+            if (webView != null) { webView.DisposeWebView(); webView = null; }
         }
         private void WebView_HybridWebViewInitialized(object? sender, GsHybridWebViewInitializedEventArgs e)
         {
             _webViewInitalized = true;
             // WebViewReady runs only after the native view reports it is initialized, and it runs
-            // on the main thread.
-            MainThread.BeginInvokeOnMainThread(() => WebViewReady());
+            // on the main thread; a failure in it is shown.
+            MainThread.BeginInvokeOnMainThread(() => ShowFailure(WebViewReady()));
         }
 
         private void WebView_WebMessageReceived(object? sender, WebMessageData webMessageData)
@@ -144,7 +141,13 @@ namespace AttendMobile
             if (webMessageData == null) { return; }
             if (webMessageData.Method == null) { return; }
             MainThread.BeginInvokeOnMainThread(()
-                                           => MobileHook(webMessageData.Method, webMessageData.Data ?? ""));
+                                           => ShowFailure(MobileHook(webMessageData.Method, webMessageData.Data ?? "")));
+        }
+
+        private async void ShowFailure(Task task)
+        {
+            try { await task; }
+            catch (Exception ex) { DisplayAlert("Error", ex.Message, "OK"); }
         }
 
 
@@ -292,11 +295,13 @@ namespace AttendMobile
             try
             {
                 var json = await webView.EvaluateJavaScriptAsync(jsFn);
+                if (json == null) { return default(T); }
                 return JsonSerializer.Deserialize<T>(json,
                     new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
             }
-            catch
+            catch (Exception ex)
             {
+                DisplayAlert("Error", ex.Message, "OK");
                 return default(T);
             }
         }
@@ -331,6 +336,7 @@ namespace AttendMobile
             try
             {
                 var json = await webView.EvaluateJavaScriptAsync("getMobileData('" + jsFn + "');");
+                if (json == null) { return default(T); }
 
                 return JsonSerializer.Deserialize<T>(Uri.UnescapeDataString(json),
                     new JsonSerializerOptions
@@ -383,9 +389,7 @@ namespace AttendMobile
 
         public async Task debugMessageAsync(string message)
         {
-            // The message is placed inside single quotes without escaping, so a quote in it breaks
-            // the script.
-            var js = "dm('" + message + "');";
+            var js = "dm('" + JsonUtil.SafeJson(message) + "');";
             await webView.EvaluateJavaScriptAsync(js);
 
         }

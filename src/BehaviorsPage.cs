@@ -139,6 +139,7 @@ public class BehaviorsPage : AttendContentPage
 		base.OnAppearing();
 		if (updateBehaviors)
 		{
+            updateBehaviors = false;
             await UpdateChildBehaviors();
 		}
 	}

@@ -97,9 +97,8 @@ namespace AttendMobile
             }
             catch (Exception ex)
             {
-                // The exception message goes unescaped into a single-quoted JS string, so a quote
-                // in it breaks the script.
-                ExecJS($"serverError('{ex.Message}')");
+                // The exception message is escaped for the single-quoted JS string.
+                ExecJS($"serverError('{JsonUtil.SafeJson(ex.Message)}')");
             }
         }
 
@@ -123,7 +122,7 @@ namespace AttendMobile
             }
             catch (Exception ex)
             {
-                ExecJS($"serverError('{ex.Message}')");
+                ExecJS($"serverError('{JsonUtil.SafeJson(ex.Message)}')");
             }
         }
 

@@ -83,15 +83,15 @@ namespace AttendMobile
                 var rc = await App.WebService.ParticipantInviteReSend(_caregiverInviteId);
                 if (!rc.success)
                 {
-                    // The server error text is placed unescaped inside quotes in the script.
-                    ExecJS($"inviteError('{rc.errorMessage}');");
+                    // The server error text is escaped before it is placed inside quotes in the script.
+                    ExecJS($"inviteError('{JsonUtil.SafeJson(rc.errorMessage)}');");
                     return;
                 }
                 ExecJS("inviteReSent();");
             }
             catch (Exception ex)
             {
-                ExecJS($"serverError('{ex.Message}')");
+                ExecJS($"serverError('{JsonUtil.SafeJson(ex.Message)}')");
             }
         }
 
@@ -151,7 +151,7 @@ namespace AttendMobile
                 }
                 catch (Exception ex)
                 {
-                    ExecJS($"serverError('{ex.Message}')");
+                    ExecJS($"serverError('{JsonUtil.SafeJson(ex.Message)}')");
                 }
             }
         }

@@ -95,7 +95,7 @@ namespace AttendMobile
             }
             catch (Exception ex)
             {
-                ExecJS($"serverError('{ex.Message}')");
+                ExecJS($"serverError('{JsonUtil.SafeJson(ex.Message)}')");
             }
         }
 
@@ -151,7 +151,7 @@ namespace AttendMobile
                 }
                 catch (Exception ex)
                 {
-                    ExecJS($"serverError('{ex.Message}')");
+                    ExecJS($"serverError('{JsonUtil.SafeJson(ex.Message)}')");
                 }
             }
         }

@@ -24,13 +24,18 @@ public class MessageUserPage : AttendContentPage
 	public MessageUserPage(int ForUserId, Guid? newMessageId = null) : base(false)
     {
 		_forUserId = ForUserId;
-		// Only one instance is tracked; opening a second page replaces the reference, and
-		// OnDisappearing clears it.
-		AppState.OpenMessageUserPage = this;
 		_newMessageId = newMessageId;
     }
 
     public int ForUserId { get { return _forUserId; } }
+
+	// Only the page on screen is tracked: each appearance registers it, and OnDisappearing
+	// clears it.
+	protected override void OnAppearing()
+	{
+		base.OnAppearing();
+		AppState.OpenMessageUserPage = this;
+	}
 
 	protected override void OnDisappearing()
 	{
@@ -68,7 +73,7 @@ public class MessageUserPage : AttendContentPage
 		}
 		catch (Exception pe)
 		{
-			ExecJS("serverError('" + pe.Message + "')");
+			ExecJS("serverError('" + JsonUtil.SafeJson(pe.Message) + "')");
 		}
 	}
 
@@ -113,7 +118,7 @@ public class MessageUserPage : AttendContentPage
 			}
 			catch (Exception pe)
 			{
-				ExecJS("serverError('" + pe.Message + "')");
+				ExecJS("serverError('" + JsonUtil.SafeJson(pe.Message) + "')");
 			}
 		}            
 
@@ -169,7 +174,7 @@ public class MessageUserPage : AttendContentPage
 		}
 		catch (Exception pe)
 		{
-			ExecJS("serverError('" + pe.Message + "')");
+			ExecJS("serverError('" + JsonUtil.SafeJson(pe.Message) + "')");
 		}
 	}
 

@@ -60,10 +60,9 @@ public partial class PracticeReminderPage : AttendContentPage
       }
     }
     if (_type == 101 || _type == 103) {
-      // A new Guid() is the all-zero Guid; notification is used without a null check, so a missing
-      // row throws here.
+      // A new Guid() is the all-zero Guid; with no matching notification row there is no routine.
       Notification notification = await App.Repo.NotificationGet(_type, _number1, AppState.SelectedChildId, new Guid());
-      RoutineEdit routine = await App.Repo.RoutineEditGet(notification.routineId);
+      RoutineEdit routine = notification == null ? null : await App.Repo.RoutineEditGet(notification.routineId);
       if (routine != null) routineName = routine.name;
     }
 

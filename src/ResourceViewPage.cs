@@ -28,12 +28,12 @@ namespace AttendMobile
 
         public override async Task WebViewReady()
         {
-            // When offline, the page shows an alert and starts the pop, but the method still goes
-            // on to load the URL afterwards.
+            // When offline, the page shows an alert and closes without loading the URL.
             if (!AppState.IsOnline)
             {
                 await DisplayAlert("Not Online", "You must be online to view this resource", "OK");
-                Navigation.PopAsync();
+                await Navigation.PopAsync();
+                return;
             }
             loadUrl(_url);
 

@@ -20,9 +20,9 @@ public class SetUiPage : AttendContentPage
 	{
 		loadHtml("setUi");
 		mobileUiLoaded = AppState.MobileUiVersion;
-		// Keeps the page visible for 1.5 seconds before popping it.
+		// Keeps the page visible for 1.5 seconds before popping it, unless Cancel closed it first.
 		await Task.Delay(1500);
-		await Navigation.PopAsync();
+		if (Navigation.NavigationStack.LastOrDefault() == this) await Navigation.PopAsync();
 	}
 
 	public override async Task MobileHook(string method, object data)

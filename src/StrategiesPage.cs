@@ -36,7 +36,7 @@ namespace AttendMobile
                     break;
 
                 case "GetChildStrategies":
-                    GetChildStrategies();
+                    await GetChildStrategies();
                     break;
 
                 case "SaveStrategies":

@@ -37,8 +37,7 @@ public partial class SytatoPage : AttendContentPage
             case "SendDemoNotif":
                 var demoNotifIdStr = data.ToString();
                 var demoNotifId = int.Parse(demoNotifIdStr);
-                // Fire-and-forget: the method is async void, so errors from the token fetch or the
-                // send are not caught.
+                // Fire-and-forget: the method is async void and shows its own errors.
                 SendDemoNotifcation(demoNotifId);
                 break;
             case "Close":
@@ -79,11 +78,18 @@ public partial class SytatoPage : AttendContentPage
 
     private async void SendDemoNotifcation(int id)
     {
-        // The current device's FCM token is sent so that the server targets the demo notification
-        // at this device.
-        var token = await CrossFirebaseCloudMessaging.Current.GetTokenAsync();
-        await App.WebService.SendDemoNotifcation(id, token);
-        Navigation.PopToRootAsync();
+        try
+        {
+            // The current device's FCM token is sent so that the server targets the demo
+            // notification at this device.
+            var token = await CrossFirebaseCloudMessaging.Current.GetTokenAsync();
+            await App.WebService.SendDemoNotifcation(id, token);
+            Navigation.PopToRootAsync();
+        }
+        catch (Exception e)
+        {
+            DisplayAlert("Server Error", e.Message, "OK");
+        }
     }
 
 

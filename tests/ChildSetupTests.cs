@@ -58,6 +58,10 @@ public class ChildSetupTests
             Assert.Equal(text, Js.Last(phone, "updateBehaviorMobile").GetProperty("behavior").GetString());
             ids.Add(id);
         }
+        // Back from an info modal, the last added behaviour is not sent again.
+        phone.Command("InfoModal {\"title\":\"Behaviours\"}");
+        phone.Command("CloseModal");
+        Assert.Equal(2, phone.Output.Count(l => l.StartsWith("JS updateBehaviorMobile(")));
         phone.Command("EditBehavior " + ids[0]);
         phone.Command("closemodal");
         Assert.Equal("BehaviorsPage", phone.Top.GetType().Name);

@@ -29,7 +29,7 @@ public class ConnectTests
             + "\"language\":\"en\",\"participantTypeId\":2,\"password\":\"Care1234\"},\"caregiverChildren\":[{\"childId\":"
             + AppState.SelectedChildId + ",\"hasAccess\":true}]}");
         phone.Command("Done");
-        return int.Parse(Regex.Match(LastJs(phone, "setConnectData"), "\"caregiverId\":(\\d+)").Groups[1].Value);
+        return int.Parse(Regex.Match(LastJs(phone, "setConnectData"), "\"caregiverId\":(\\d+)[^}]*\"email\":\"" + email).Groups[1].Value);
     }
 
     async Task<string> Send(int from, int to, string body)
@@ -47,6 +47,7 @@ public class ConnectTests
         var phone = _backend.SignedInPhone();
         var parent = AppState.UserId;
         var caregiver = InviteCaregiverWithAccount(phone, $"cg{Guid.NewGuid():N}@example.org");
+        var other = InviteCaregiverWithAccount(phone, $"cg{Guid.NewGuid():N}@example.org");
 
         // The caregiver writes; the parent taps the notification the server sent to this phone.
         var click = await Send(caregiver, parent, "Bedtime went well");
@@ -58,10 +59,15 @@ public class ConnectTests
         Assert.Contains("Thanks, Dee", LastJs(phone, "newMessagesJson"));
 
         // One that arrives while this conversation is open is fetched into it.
-        var id = (await Send(caregiver, parent, "Lights out at 8")).Split(':')[1];
-        Application.Current.Dispatcher.Dispatch(() => CrossFirebaseCloudMessaging.Current.OnNotificationReceived(
-            new FCMNotification("New message", "Lights out", new Dictionary<string, string> { ["clickAction"] = $"newmessage:{id}:{caregiver}" })));
-        phone.WaitIdle();
+        void Received(string click)
+        {
+            Application.Current.Dispatcher.Dispatch(() => CrossFirebaseCloudMessaging.Current.OnNotificationReceived(
+                new FCMNotification("New message", "", new Dictionary<string, string> { ["clickAction"] = click })));
+            phone.WaitIdle();
+        }
+        var lightsOut = await Send(caregiver, parent, "Lights out at 8");
+        var id = lightsOut.Split(':')[1];
+        Received(lightsOut);
         Assert.Contains("Lights out at 8", LastJs(phone, "newMessagesJson"));
 
         phone.Command(":back");
@@ -77,6 +83,14 @@ public class ConnectTests
         phone.Command("GetMessages");
         var shown = LastJs(phone, "setMessages");
         Assert.True(shown.IndexOf("Bedtime went well") < shown.IndexOf("Thanks, Dee") && shown.IndexOf("Thanks, Dee") < shown.IndexOf("Lights out at 8"));
+
+        // A message from the other caregiver, opened from its alert, shows a second conversation
+        // over this one; back from there, this one gets what its caregiver sends next.
+        Received(await Send(other, parent, "Hello from the other"));
+        Assert.Equal(other, ((MessageUserPage)phone.Top).ForUserId);
+        phone.Command(":back");
+        Received(await Send(caregiver, parent, "Goodnight"));
+        Assert.Contains("Goodnight", LastJs(phone, "newMessagesJson"));
     }
 
     [Fact]

@@ -74,6 +74,10 @@ public class NotificationTests
         phone.Command("Sytato");
         phone.Command("GetDemoNotifs");
         Assert.Contains("{\"id\":2,\"title\":\"Reward reminder\"", LastJs(phone, "setDemoNotifs"));
+        // One the server no longer has is answered with an alert, and the page stays.
+        phone.Command("SendDemoNotif 99");
+        Assert.StartsWith("ALERT Server Error", phone.Output.Last());
+        Assert.IsType<SytatoPage>(phone.Top);
         phone.Command("SendDemoNotif 2");
         var token = await CrossFirebaseCloudMessaging.Current.GetTokenAsync();
         var push = _backend.Server.Services.GetRequiredService<Store>().Pushes.Last(p => p.Token == token);
