@@ -388,10 +388,11 @@ namespace AttendMobile
 			{
 				if (_lastSynced == DateTime.MinValue)
 				{
-					// Stored with the current culture's ToString and parsed back the same way; a
-					// culture change between runs could break parsing.
-					_lastSynced = DateTime.Parse(Microsoft.Maui.Storage.Preferences.Default.Get("lastSynced", "2001-01-01"));
-					Microsoft.Maui.Storage.Preferences.Default.Set("lastSynced", _lastSynced.ToString());
+					// Stored in the round-trip format, which reads back whatever the culture; a value
+					// an earlier version stored in the culture's own format is read with that culture.
+					var stored = Microsoft.Maui.Storage.Preferences.Default.Get("lastSynced", "2001-01-01");
+					_lastSynced = DateTime.TryParseExact(stored, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var roundTrip) ? roundTrip : DateTime.Parse(stored);
+					Microsoft.Maui.Storage.Preferences.Default.Set("lastSynced", _lastSynced.ToString("o", CultureInfo.InvariantCulture));
 				}
 				return _lastSynced;
 			}
@@ -406,7 +407,7 @@ namespace AttendMobile
 	                {
                     _lastSynced = value;
 	                }
-				Microsoft.Maui.Storage.Preferences.Default.Set("lastSynced", _lastSynced.ToString());
+				Microsoft.Maui.Storage.Preferences.Default.Set("lastSynced", _lastSynced.ToString("o", CultureInfo.InvariantCulture));
 			}
 		}
 		public static int MobileUiVersion

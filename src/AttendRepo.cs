@@ -1326,9 +1326,7 @@ limit 10 offset {page * 10}
             {
                 nextLesson.syncStatus = DL_READYTOSEND;
                 nextLesson.isActive = true;
-                // This update is not awaited, so the method can return before the row is saved,
-                // and any failure goes unobserved.
-                conn.UpdateAsync(nextLesson);
+                await conn.UpdateAsync(nextLesson);
             }
         }
 

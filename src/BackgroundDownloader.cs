@@ -53,7 +53,7 @@ static public class BackgroundDownloader
     }
     string downloadUrl = App.WebService.ServerUrl + "/mzip/" + zipFileName;
 
-    HttpClient client = new HttpClient();
+    using HttpClient client = new HttpClient();
     // The whole package is held in memory before writing, so memory use grows with the zip size.
     byte[] fileBytes = await client.GetByteArrayAsync(downloadUrl);
     File.WriteAllBytes(fullFilePath, fileBytes);

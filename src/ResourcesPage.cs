@@ -91,15 +91,15 @@ namespace AttendMobile
         public async void DownloadAndOpenFile(UserResource userResource)
         {
 
-            var fullFilename = await DownloadResourceFileAsync(userResource.origFileName, userResource.url);
+            var fullFilename = await DownloadResourceFileAsync(userResource.fileName, userResource.url);
             if (fullFilename != null)
             {
                 Navigation.PushAsync(new ResourceViewPdfPage(fullFilename));
             }
         }
         /// <summary>
-        /// The file is cached under its original name, so two resources with the same name share
-        /// one cached file and the second is never downloaded.
+        /// The file is cached under the server's file name, so two resources uploaded under the same
+        /// original name each get their own cached file.
         /// </summary>
         private async Task<string> DownloadResourceFileAsync(string fileName, string url)
         {
@@ -113,7 +113,7 @@ namespace AttendMobile
             else { ExecJS("showOverlay('Downloading File');"); }
 
 
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             try
             {
                 var bytes = await httpClient.GetByteArrayAsync(url);

@@ -58,7 +58,7 @@ public partial class StartPage : AttendContentPage
 
     public override void AppActivated()
     {
-        if (reloadOnActivate) SetStartStatus();
+        if (reloadOnActivate) { reloadOnActivate = false; SetStartStatus(); }
     }
 
     public override async Task MobileHook(string method, object data)
@@ -491,11 +491,11 @@ public partial class StartPage : AttendContentPage
             if (ar.newMobileAppNeeded) {
                 Navigation.PushModalAsync(new NewAppNeededPage());
             }
-            // An inactive participant gets loginFailed, yet execution continues into the checks
-            // below.
-            if (!ar.participantActive)
+            // An authenticated but inactive participant gets loginFailed and goes no further.
+            if (ar.IsAuthenticated && !ar.participantActive)
             {
                 ExecJS("loginFailed();");
+                return;
             }
 
             if (ar.IsAuthenticated == false)

@@ -95,6 +95,10 @@ public class LearnTests
             phone.Command(":back");
         }
         Assert.Single(phone.Output, "JS showOverlay('Downloading File');");
+        // Another PDF uploaded under the same original name is downloaded, not taken from the cache.
+        phone.Command("OpenResource 6f1c2b3a-0004-4a5b-8c9d-000000000004");
+        Assert.Equal(2, ((ResourceViewPdfPage)phone.Top).FindByName<Syncfusion.Maui.PdfViewer.SfPdfViewer>("PdfViewer").PageCount);
+        phone.Command(":back");
 
         // A resource with nothing to download is refused on the list.
         phone.Command("OpenResource 6f1c2b3a-0002-4a5b-8c9d-000000000002");

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using AttendMobile.StubServer;
@@ -117,27 +118,42 @@ public class SyncTests
     [Fact]
     public void ChangesFromAnotherDeviceAndALanguageChangeComeDownAndSyncGoesOn()
     {
-        var email = $"s{Guid.NewGuid():N}@example.org";
-        var phone = _backend.SignedInPhone(email: email);
-        var other = new OtherDevice(_backend, email);
-        var child = other.Sync(new JsonObject())["children"]![0]!.AsObject();
+        var culture = CultureInfo.DefaultThreadCurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("ko-KR");
+        try
+        {
+            var email = $"s{Guid.NewGuid():N}@example.org";
+            var phone = _backend.SignedInPhone(email: email);
+            var other = new OtherDevice(_backend, email);
+            var child = other.Sync(new JsonObject())["children"]![0]!.AsObject();
 
-        child["firstName"] = "Max";
-        other.Sync(new JsonObject { ["children"] = new JsonArray(child.DeepClone()) });
-        Local.SyncAgain(phone);
-        Assert.Contains("\"firstName\":\"Max\"", phone.Output.Last(l => l.StartsWith("JS setAttendData(")));
+            child["firstName"] = "Max";
+            other.Sync(new JsonObject { ["children"] = new JsonArray(child.DeepClone()) });
+            Local.SyncAgain(phone);
+            Assert.Contains("\"firstName\":\"Max\"", phone.Output.Last(l => l.StartsWith("JS setAttendData(")));
 
-        other.Post("SetUserLanguage", new { userId = other.UserId, language = "es" });
-        Local.SyncAgain(phone);
-        Assert.Equal("es", AppState.Lang);
-        Assert.Equal("Primeros pasos", Local.Scalar<string>("select title from Course where id = 1"));
+            other.Post("SetUserLanguage", new { userId = other.UserId, language = "es" });
+            Local.SyncAgain(phone);
+            Assert.Equal("es", AppState.Lang);
+            Assert.Equal("Primeros pasos", Local.Scalar<string>("select title from Course where id = 1"));
 
-        child["firstName"] = "Maxi";
-        other.Sync(new JsonObject { ["children"] = new JsonArray(child.DeepClone()) });
-        Local.SyncAgain(phone);
-        Assert.Contains("\"firstName\":\"Maxi\"", phone.Output.Last(l => l.StartsWith("JS setAttendData(")));
-        Assert.Equal(("m_es", 1), (AppState.DownloadedUi, AppState.MobileUiVersion));
-        Assert.Equal("Aprender", Shell.Current.Items[0].Items[0].Title);
+            child["firstName"] = "Maxi";
+            other.Sync(new JsonObject { ["children"] = new JsonArray(child.DeepClone()) });
+            Local.SyncAgain(phone);
+            Assert.Contains("\"firstName\":\"Maxi\"", phone.Output.Last(l => l.StartsWith("JS setAttendData(")));
+            Assert.Equal(("m_es", 1), (AppState.DownloadedUi, AppState.MobileUiVersion));
+            Assert.Equal("Aprender", Shell.Current.Items[0].Items[0].Title);
+
+            // The phone's region changes before the next run: the stored sync time still reads back,
+            // and sync goes on.
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-US");
+            phone = _backend.StartPhone(Path.GetDirectoryName(FileSystem.Current.AppDataDirectory));
+            child["firstName"] = "Mia";
+            other.Sync(new JsonObject { ["children"] = new JsonArray(child.DeepClone()) });
+            Local.SyncAgain(phone);
+            Assert.Contains("\"firstName\":\"Mia\"", phone.Output.Last(l => l.StartsWith("JS setAttendData(")));
+        }
+        finally { CultureInfo.DefaultThreadCurrentCulture = culture; }
     }
 
     [Fact]

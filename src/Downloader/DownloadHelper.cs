@@ -27,7 +27,8 @@ namespace AttendMobile.Downloader
             {
                 response.EnsureSuccessStatusCode();
 
-                // This is null when the server sends no Content-Length header.
+                // This is null when the server sends no Content-Length header; the bytes read so
+                // far stand in for the total then.
                 var totalBytes = response.Content.Headers.ContentLength;
 
                 using (var contentStream = await response.Content.ReadAsStreamAsync())
@@ -52,7 +53,7 @@ namespace AttendMobile.Downloader
                                 isMoreToRead = false;
                                 if (progessReporter != null)
                                 {
-                                    var progresx = new DownloadBytesProgress(downloadUrl, (int)totalBytesRead, (int)totalBytes);
+                                    var progresx = new DownloadBytesProgress(downloadUrl, (int)totalBytesRead, (int)(totalBytes ?? totalBytesRead));
                                     progessReporter.Report(progresx);
                                 }
                                 // Because isMoreToRead is now false, continue jumps to the loop
@@ -71,7 +72,7 @@ namespace AttendMobile.Downloader
                             {
                                 if (progessReporter != null)
                                 {
-                                    var progresx = new DownloadBytesProgress(downloadUrl, (int)totalBytesRead, (int)totalBytes);
+                                    var progresx = new DownloadBytesProgress(downloadUrl, (int)totalBytesRead, (int)(totalBytes ?? totalBytesRead));
                                     progessReporter.Report(progresx);
                                 }
                             }
@@ -79,8 +80,8 @@ namespace AttendMobile.Downloader
                         while (isMoreToRead);
                     }
 
-                    res.totalBytes = (int)totalBytesRead;
-                    res.receivedBytes = (int)totalBytes;
+                    res.totalBytes = (int)(totalBytes ?? totalBytesRead);
+                    res.receivedBytes = (int)totalBytesRead;
                     // This line is reached only after the whole body has been written, because any
                     // earlier failure throws.
                     res.success = true;

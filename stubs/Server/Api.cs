@@ -129,7 +129,7 @@ static class Api
         });
 
         // ui_{branding}_{lang}.zip: the UI folder at the zip root. {folder}.zip: a lesson folder (or
-        // shared), every entry under "{folder}/". Sent whole, so with Content-Length.
+        // shared), every entry under "{folder}/". Streamed, so with no Content-Length (chunked).
         app.MapGet("/mzip/{file}", (string file) =>
         {
             var name = file.EndsWith(".zip") ? file[..^4] : "";
@@ -138,20 +138,21 @@ static class Api
             {
                 var brand = ui.Groups[1].Value;
                 bool known = brand == "m" || s.Seed["codes"]!.AsArray().Any(c => Store.S(c, "branding") == brand);
-                return known ? Results.File(Zip(Path.Combine(s.DataDir, "ui"), ""), "application/zip", file) : Results.NotFound();
+                return known ? Zip(Path.Combine(s.DataDir, "ui"), "", file) : Results.NotFound();
             }
             var dir = Path.Combine(s.DataDir, "lessons", name);
             return SafeName.IsMatch(name) && !name.StartsWith("ui_") && Directory.Exists(dir)
-                ? Results.File(Zip(dir, name + "/"), "application/zip", file) : Results.NotFound();
+                ? Zip(dir, name + "/", file) : Results.NotFound();
         });
     }
 
-    static byte[] Zip(string dir, string prefix)
+    static IResult Zip(string dir, string prefix, string file)
     {
         using var ms = new MemoryStream();
         using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
             foreach (var f in Directory.EnumerateFiles(dir, "*", SearchOption.AllDirectories).Order())
                 zip.CreateEntryFromFile(f, prefix + Path.GetRelativePath(dir, f).Replace('\\', '/'));
-        return ms.ToArray();
+        var bytes = ms.ToArray();
+        return Results.Stream(body => body.WriteAsync(bytes).AsTask(), "application/zip", file);
     }
 }
