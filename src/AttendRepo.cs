@@ -179,9 +179,7 @@ namespace AttendMobile
             // Runs one media query per message, so a full page costs up to 101 queries.
             foreach (var item in userMessages)
             {
-                var att = item;
-                var q1 = await conn.QueryAsync<Models.UserMessageMedia>("select * from UserMessageMedia where messageId=?", item.id);
-                att.userMessageMedias = q1;
+                item.userMessageMedias = await conn.QueryAsync<Models.UserMessageMedia>("select * from UserMessageMedia where messageId=?", item.id);
             }
 
             return userMessages;
@@ -1117,7 +1115,7 @@ limit 10 offset {page * 10}
         public async Task<Models.Ts> TsGet(Guid tsId)
         {
             var ts = await conn.GetAsync<Models.Ts>(tsId);
-            var q1 = await conn.QueryAsync<Models.TsStep>(@"
+            ts.steps = await conn.QueryAsync<Models.TsStep>(@"
 select 
     *
 from 
@@ -1127,7 +1125,6 @@ where
 order by 
     tsStep.number
 ", tsId);
-            ts.steps = q1;
 
             return ts;
         }
@@ -1389,8 +1386,7 @@ limit 10 offset {page * 10}
                         order by
                             pl.displayOrder
                                 ";
-                var q2 = await conn.QueryAsync<Models.ParentLessonUI>(sql);
-                c.lessons = q2;
+                c.lessons = await conn.QueryAsync<Models.ParentLessonUI>(sql);
             }
 
 
@@ -1404,14 +1400,12 @@ limit 10 offset {page * 10}
 
         public async Task<Models.ParentLessonStatus> ParentLessonStatusGet()
         {
-            var ret = new Models.ParentLessonStatus()
+            return new Models.ParentLessonStatus()
             {
                 total = await conn.ExecuteScalarAsync<int>("select count(*) from ParentLesson"),
                 completed = await conn.ExecuteScalarAsync<int>("select count(*) from ParentLesson where complete = 1"),
                 started = await conn.ExecuteScalarAsync<int>("select count(*) from ParentLesson where startedDate is not null"),
             };
-
-            return ret;
         }
 
         /// <summary>
@@ -1729,11 +1723,10 @@ limit 10 offset {page * 10}
         {
             string sql = "";
             bool isWeekend = (date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday);
-            // getAll turns off both the weekday and weekend filters. Despite its name,
-            // onlyForWeekend just means the filter is on.
-            bool onlyForWeekend = !getAll;
-            bool useWeekdayFlag = (onlyForWeekend && !isWeekend);
-            bool useWeekendFlag = onlyForWeekend && isWeekend;
+            // getAll turns off both the weekday and weekend filters.
+            bool filterByDayType = !getAll;
+            bool useWeekdayFlag = (filterByDayType && !isWeekend);
+            bool useWeekendFlag = filterByDayType && isWeekend;
 
             sql = $@"
             select
@@ -1788,8 +1781,7 @@ limit 10 offset {page * 10}
 ";
 
                 // The same date and day-type rules apply to each routine's activities.
-                var q1 = await conn.QueryAsync<Models.Activity>(sql2, s.routineId, date.Date, date.Date);
-                s.activities = q1;
+                s.activities = await conn.QueryAsync<Models.Activity>(sql2, s.routineId, date.Date, date.Date);
             }
 
             return routines;
@@ -2197,7 +2189,7 @@ limit 10 offset {page * 10}
         /// </summary>
         public async Task NotificationSave(Models.Notification notification)
         {
-            if(notification.childId != -1)
+            if(notification.childId != GlobalConstants.NOTIFICATION_APPLIES_TO_ALL)
             {
                 notification.childId = AppState.SelectedChildId;
             }            
@@ -2592,8 +2584,7 @@ where
 
 
 ";
-            var tmp = await conn.QueryAsync<Models.TcBehaviorContract>(sql);
-            var ret = tmp.SingleOrDefault();
+            var ret = (await conn.QueryAsync<Models.TcBehaviorContract>(sql)).SingleOrDefault();
 
             if(ret != null)
             {
@@ -2729,8 +2720,8 @@ where
         /// </summary>
         public async Task ChildBehaviorCreate(Models.ChildBehavior cb)
         {
-            int existingCount = await conn.ExecuteScalarAsync<int>($"select max(displayOrder) from ChildBehavior where childId = {cb.childId}");
-            cb.displayOrder = existingCount + 1;
+            int maxDisplayOrder = await conn.ExecuteScalarAsync<int>($"select max(displayOrder) from ChildBehavior where childId = {cb.childId}");
+            cb.displayOrder = maxDisplayOrder + 1;
             cb.isActive = true;
             cb.syncStatus = DL_READYTOSEND;
 
