@@ -458,7 +458,7 @@ namespace AttendMobile
 				if (_lastSeletedTab == -1)
 				{
 					// With nothing stored, the attend tab (index 2) is selected.
-					_lastSeletedTab = Microsoft.Maui.Storage.Preferences.Default.Get("lastSeletedTab", 2);
+					_lastSeletedTab = Microsoft.Maui.Storage.Preferences.Default.Get("lastSeletedTab", TAB_ATTEND);
 				}
 				return _lastSeletedTab;
 			}
@@ -562,7 +562,7 @@ namespace AttendMobile
 			{
 				if (_branding == "")
 				{
-					_branding = Microsoft.Maui.Storage.Preferences.Default.Get("branding", "m");
+					_branding = Microsoft.Maui.Storage.Preferences.Default.Get("branding", Constants.DEFAULT_BRANDING);
 				}
 				return _branding;
 			}

@@ -222,7 +222,7 @@ public class WebService
             {
                 // Messages coming from the server are stored locally with syncStatus 0. The same
                 // is done in UserMessageGet and UserMessagesGetUnread.
-                userMessage.syncStatus = 0;
+                userMessage.syncStatus = Constants.SYNC_GOOD;
                 App.Repo.UserMessageInsert(userMessage);
             }
             sendMessageCallbackRes = new SendMessageCallbackRes { sent = true, userMessage = userMessage };
@@ -519,7 +519,7 @@ public class WebService
             result = JsonSerializer.Deserialize<UserMessage>(await httpResponse.Content.ReadAsStringAsync(), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
             if (result != null)
             {
-                result.syncStatus = 0;
+                result.syncStatus = Constants.SYNC_GOOD;
                 App.Repo.UserMessageInsert(result);
             }
         }
@@ -548,7 +548,7 @@ public class WebService
                 // null, not as an empty list.
                 foreach (var msg in result)
                 {
-                    msg.syncStatus = 0;
+                    msg.syncStatus = Constants.SYNC_GOOD;
                     await App.Repo.UserMessageInsert(msg);
                 }
             }
@@ -747,11 +747,11 @@ public class WebService
                     if (res.systemSettings.deviceIsReset)
                     {
                         forceCoreGet = true;
-                        AppState.attendMainPagesNeedReload[0] = false;
-                        AppState.attendMainPagesNeedReload[1] = false;
-                        AppState.attendMainPagesNeedReload[2] = false;
-                        AppState.attendMainPagesNeedReload[3] = false;
-                        AppState.attendMainPagesNeedReload[4] = false;
+                        AppState.attendMainPagesNeedReload[AppState.TAB_LEARN] = false;
+                        AppState.attendMainPagesNeedReload[AppState.TAB_PLAN] = false;
+                        AppState.attendMainPagesNeedReload[AppState.TAB_ATTEND] = false;
+                        AppState.attendMainPagesNeedReload[AppState.TAB_TRACK] = false;
+                        AppState.attendMainPagesNeedReload[AppState.TAB_CONNECT] = false;
 
                         await App.Repo.ResetRepo();
 
@@ -1001,7 +1001,7 @@ public class WebService
         {
             // The token source is disposed once the response is returned. It only covers the send,
             // not the callers' later ReadAsStringAsync on the content.
-            using (CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(15)))
+            using (CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(Constants.CTS_SHORT)))
             {
                 // With no token, an authenticated call returns 401 without touching the network.
                 // The 401 is returned, not thrown, because this line sits before
