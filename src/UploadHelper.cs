@@ -27,10 +27,10 @@ namespace AttendMobile
                 {
                     // Timeout has to be set before the client sends its first request.
                     client.Timeout = TimeSpan.FromMinutes(5);
-                    var file1 = File.OpenRead(fileNameAndPath);
+                    var fileStream = File.OpenRead(fileNameAndPath);
 
-                    var content1 = new ProgressableStreamContent(
-                        new StreamContent(file1),
+                    var fileContent = new ProgressableStreamContent(
+                        new StreamContent(fileStream),
                         (sent, total) =>
                         {
 
@@ -38,11 +38,11 @@ namespace AttendMobile
                             // will be called as the request progresses
                         });
 
-                    multiForm.Add(content1, name: "file", fileName: fileNameOnly);
-                    var siteId = AppState.UserId;
+                    multiForm.Add(fileContent, name: "file", fileName: fileNameOnly);
+                    var userId = AppState.UserId;
                     // Route is UploadMediaFile/{user id}/{device id}, appended to the service base
                     // URL.
-                    string actionString = $"UploadMediaFile/{siteId}/{AppState.AppDeviceId.ToString()}";
+                    string actionString = $"UploadMediaFile/{userId}/{AppState.AppDeviceId.ToString()}";
                     var response = await client.PostAsync(App.WebService.ApiUrl + actionString, multiForm);
 
                     Console.WriteLine(response.StatusCode);
@@ -134,7 +134,7 @@ namespace AttendMobile
                             // A read of zero bytes marks the end of the source stream.
                             if (length <= 0) break;
                             //updates the progress stream.
-                            uploaded += (int)length;
+                            uploaded += length;
 
                             // Progress is reported before each chunk is written, so the last
                             // report shows the full size before the final write completes.

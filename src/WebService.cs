@@ -778,8 +778,8 @@ public class WebService
                     // example, server 7 against local 6 downloads, while 6 against 6 does nothing.
                     if (res.systemSettings.mobileUiVersion > AppState.MobileUiVersion)
                     {
-                        var shellx = (AppShell)Shell.Current;
-                        shellx.DownloadUpdatedUi();
+                        var shell = (AppShell)Shell.Current;
+                        shell.DownloadUpdatedUi();
                     }
 
                     // The main tabs are refreshed only when the repository reports that server
@@ -983,8 +983,8 @@ public class WebService
         }
         else
         {
-            var v2 = await httpResponse.Content.ReadAsStringAsync();
-            throw new Exception($"Error {v2}");
+            var responseText = await httpResponse.Content.ReadAsStringAsync();
+            throw new Exception($"Error {responseText}");
         }
     }
 

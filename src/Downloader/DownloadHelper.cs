@@ -53,8 +53,7 @@ namespace AttendMobile.Downloader
                                 isMoreToRead = false;
                                 if (progessReporter != null)
                                 {
-                                    var progresx = new DownloadBytesProgress(downloadUrl, (int)totalBytesRead, (int)(totalBytes ?? totalBytesRead));
-                                    progessReporter.Report(progresx);
+                                    progessReporter.Report(new DownloadBytesProgress(downloadUrl, (int)totalBytesRead, (int)(totalBytes ?? totalBytesRead)));
                                 }
                                 // Because isMoreToRead is now false, continue jumps to the loop
                                 // condition and the loop exits.
@@ -72,8 +71,7 @@ namespace AttendMobile.Downloader
                             {
                                 if (progessReporter != null)
                                 {
-                                    var progresx = new DownloadBytesProgress(downloadUrl, (int)totalBytesRead, (int)(totalBytes ?? totalBytesRead));
-                                    progessReporter.Report(progresx);
+                                    progessReporter.Report(new DownloadBytesProgress(downloadUrl, (int)totalBytesRead, (int)(totalBytes ?? totalBytesRead)));
                                 }
                             }
                         }
