@@ -124,7 +124,7 @@ public sealed partial class Store
             ["id"] = id, ["createdDateTime"] = D(DateTime.UtcNow), ["replyToMessageId"] = m.ReplyToMessageId.ToString(),
             ["isViewed"] = false, ["isDeleted"] = false, ["fromUserId"] = from.Id, ["fromUserName"] = Name(from),
             ["subject"] = m.Subject ?? "", ["body"] = m.Body ?? "", ["messageType"] = m.MessageType, ["toUserId"] = m.ToUserId,
-            ["toUserName"] = toName, ["displayOrder"] = L("m", "userMessages").Count + 1, ["updateText"] = false,
+            ["toUserName"] = toName, ["displayOrder"] = Rows("m", "userMessages").Count + 1, ["updateText"] = false,
         });
         foreach (var f in m.Medias ?? [])
             Put("m", "userMessageMedias", new JsonObject { ["fileName"] = f.FileName, ["messageId"] = id, ["title"] = f.Title ?? "" });
@@ -136,7 +136,7 @@ public sealed partial class Store
     internal object MessageGet(int userId, Guid id) =>
         Get("m", "userMessages", id) is { } r && IsParty(r.Data, userId) ? r.Data.DeepClone() : Bad("No such message.", 404);
 
-    IEnumerable<Row> MessagesFrom(int forUserId, int toUserId) => L("m", "userMessages").Values
+    IEnumerable<Row> MessagesFrom(int forUserId, int toUserId) => Rows("m", "userMessages").Values
         .Where(r => I(r.Data, "toUserId") == toUserId && I(r.Data, "fromUserId") == forUserId && !B(r.Data, "isViewed")).ToList();
 
     internal object Unread(Account a, UnreadReq r) => r.UserId != a.Id ? Bad("Not your messages.", 403)
@@ -264,7 +264,7 @@ public sealed partial class Store
     }
 
     internal object DemoNotifications(Account a, int userId) => userId != a.Id ? Bad("Not your account.", 403)
-        : Arr(Seed["demoNotifications"]!.AsArray().Select(n => (JsonNode)new JsonObject { ["id"] = I(n, "id"), ["title"] = S(n, "title") }));
+        : Arr(Seed["demoNotifications"]!.AsArray().Select(n => new JsonObject { ["id"] = I(n, "id"), ["title"] = S(n, "title") }));
 
     /// <summary>Records the push for the push service; delivering it is not done here.</summary>
     internal object DemoPush(DemoPushReq r)

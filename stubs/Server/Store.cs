@@ -99,8 +99,8 @@ public sealed partial class Store
     internal static int I(JsonNode? o, string k) => o?[k] is JsonValue v && v.TryGetValue<int>(out var i) ? i : 0;
     internal static bool B(JsonNode? o, string k) => o?[k] is JsonValue v && v.TryGetValue<bool>(out var b) && b;
     internal static string? S(JsonNode? o, string k) => o?[k] is JsonValue v && v.TryGetValue<string>(out var s) ? s : null;
-    static string V(JsonNode? n) => n is JsonValue v && v.TryGetValue<string>(out var s) ? s.ToLowerInvariant() : n?.ToJsonString() ?? "";
-    static string KeyOf(JsonObject o, string[] fields) => string.Join("|", fields.Select(f => V(o[f])));
+    static string KeyText(JsonNode? n) => n is JsonValue v && v.TryGetValue<string>(out var s) ? s.ToLowerInvariant() : n?.ToJsonString() ?? "";
+    static string KeyOf(JsonObject o, string[] fields) => string.Join("|", fields.Select(f => KeyText(o[f])));
     static JsonArray Arr(IEnumerable<JsonNode?> items) => new(items.ToArray());
     internal static bool ValidEmail(string? e) => e != null && Regex.IsMatch(e, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
 
@@ -108,7 +108,7 @@ public sealed partial class Store
     internal static string Tr(JsonNode? n, string lang) =>
         n is JsonObject o ? (S(o, lang) ?? S(o, "en") ?? "") : n?.GetValue<string>() ?? "";
 
-    Dictionary<string, Row> L(string bucket, string list)
+    Dictionary<string, Row> Rows(string bucket, string list)
     {
         if (!buckets.TryGetValue(bucket, out var b)) buckets[bucket] = b = [];
         if (!b.TryGetValue(list, out var l)) b[list] = l = [];
@@ -120,7 +120,7 @@ public sealed partial class Store
     /// <summary>Stores a row by its key (merging it into the stored one) and gives it a new change stamp.</summary>
     Row Put(string bucket, string list, JsonObject data, Guid? src = null)
     {
-        var l = L(bucket, list);
+        var l = Rows(bucket, list);
         var key = KeyOf(data, Keys[list]);
         if (!l.TryGetValue(key, out var r)) l[key] = r = new Row();
         foreach (var (k, v) in data) if (k != "syncStatus") r.Data[k] = v?.DeepClone();
@@ -130,7 +130,7 @@ public sealed partial class Store
     }
 
     Row? Get(string bucket, string list, params object[] key) =>
-        L(bucket, list).GetValueOrDefault(string.Join("|", key.Select(k => k.ToString()!.ToLowerInvariant())));
+        Rows(bucket, list).GetValueOrDefault(string.Join("|", key.Select(k => k.ToString()!.ToLowerInvariant())));
 
     // ---- accounts ----
     internal Account? AccountById(int id) => accounts.GetValueOrDefault(id);
@@ -148,7 +148,7 @@ public sealed partial class Store
 
     internal JsonObject ParentRow(Account a) => Get($"u{a.Id}", "parent", a.Id)!.Data;
     internal string Name(Account a) => $"{S(ParentRow(a), "firstName")} {S(ParentRow(a), "lastName")}".Trim();
-    IEnumerable<int> FamilyChildIds(Account a) => L($"f{a.FamilyId}", "children").Values.Select(r => I(r.Data, "id"));
+    IEnumerable<int> FamilyChildIds(Account a) => Rows($"f{a.FamilyId}", "children").Values.Select(r => I(r.Data, "id"));
 
     internal string IssueToken(Account a, Guid device, int appBuild)
     {
@@ -289,16 +289,16 @@ public sealed partial class Store
     (JsonObject? Parent, Dictionary<string, List<Row>> Lists) Changes(Account a, Guid dev, long since, long sentAfter)
     {
         bool Fresh(Row r) => r.Stamp > since && !(r.Src == dev && r.Stamp > sentAfter);
-        var visibleMessages = L("m", "userMessages").Values.Where(r => IsParty(r.Data, a.Id)).ToList();
-        var messageIds = visibleMessages.Select(r => V(r.Data["id"])).ToHashSet();
+        var visibleMessages = Rows("m", "userMessages").Values.Where(r => IsParty(r.Data, a.Id)).ToList();
+        var messageIds = visibleMessages.Select(r => KeyText(r.Data["id"])).ToHashSet();
         var lists = new Dictionary<string, List<Row>>();
         foreach (var (name, scope, _, _) in Specs)
         {
             IEnumerable<Row> rows = name switch
             {
                 "userMessages" => visibleMessages,
-                "userMessageMedias" => L("m", name).Values.Where(r => messageIds.Contains(V(r.Data["messageId"]))),
-                _ => L(BucketOf(scope, a), name).Values,
+                "userMessageMedias" => Rows("m", name).Values.Where(r => messageIds.Contains(KeyText(r.Data["messageId"]))),
+                _ => Rows(BucketOf(scope, a), name).Values,
             };
             lists[name] = rows.Where(Fresh).ToList();
         }
@@ -306,10 +306,10 @@ public sealed partial class Store
         foreach (var (child, parent, fk) in Relations)
         {
             var pk = Keys[parent][0];
-            var ids = lists[parent].Select(r => V(r.Data[pk])).Concat(lists[child].Select(r => V(r.Data[fk]))).ToHashSet();
+            var ids = lists[parent].Select(r => KeyText(r.Data[pk])).Concat(lists[child].Select(r => KeyText(r.Data[fk]))).ToHashSet();
             if (ids.Count == 0) continue;
-            lists[parent] = L(fam, parent).Values.Where(r => ids.Contains(V(r.Data[pk]))).ToList();
-            lists[child] = L(fam, child).Values.Where(r => ids.Contains(V(r.Data[fk]))).ToList();
+            lists[parent] = Rows(fam, parent).Values.Where(r => ids.Contains(KeyText(r.Data[pk]))).ToList();
+            lists[child] = Rows(fam, child).Values.Where(r => ids.Contains(KeyText(r.Data[fk]))).ToList();
         }
         var p = Get($"u{a.Id}", "parent", a.Id);
         return (p != null && Fresh(p) ? p.Data : null, lists);
@@ -331,9 +331,9 @@ public sealed partial class Store
         foreach (var (child, parent, fk) in Relations)
         {
             if (req[parent] is not JsonArray sent || !Specs.Single(s => s.Name == parent).FromDevice) continue;
-            var ids = sent.OfType<JsonObject>().Select(r => V(r[Keys[parent][0]])).ToHashSet();
-            var rows = L($"f{a.FamilyId}", child);
-            foreach (var key in rows.Where(r => ids.Contains(V(r.Value.Data[fk]))).Select(r => r.Key).ToList()) rows.Remove(key);
+            var ids = sent.OfType<JsonObject>().Select(r => KeyText(r[Keys[parent][0]])).ToHashSet();
+            var rows = Rows($"f{a.FamilyId}", child);
+            foreach (var key in rows.Where(r => ids.Contains(KeyText(r.Value.Data[fk]))).Select(r => r.Key).ToList()) rows.Remove(key);
         }
         foreach (var (name, scope, _, fromDevice) in Specs)
         {
@@ -401,7 +401,7 @@ public sealed partial class Store
             {
                 var o = r.Data.DeepClone().AsObject();
                 if (name == "userResources" && S(o, "url") is { } u && u.StartsWith('/')) o["url"] = baseUrl + u;
-                return (JsonNode)o;
+                return o;
             }));
         }
         bool newCore = first || mark.Lang != lang;
@@ -419,11 +419,11 @@ public sealed partial class Store
     /// <summary>CoreDataGet4: courses, lessons, follow-ups and their actions, in the asked language.</summary>
     internal JsonObject CoreData(string lang) => new()
     {
-        ["courses"] = Arr(Seed["courses"]!.AsArray().Select(c => (JsonNode)new JsonObject
+        ["courses"] = Arr(Seed["courses"]!.AsArray().Select(c => new JsonObject
         {
             ["id"] = I(c, "id"), ["title"] = Tr(c!["title"], lang), ["icon"] = S(c, "icon") ?? "", ["displayOrder"] = I(c, "displayOrder"),
         })),
-        ["lessons"] = Arr(Seed["lessons"]!.AsArray().Select(l => (JsonNode)new JsonObject
+        ["lessons"] = Arr(Seed["lessons"]!.AsArray().Select(l => new JsonObject
         {
             ["id"] = I(l, "id"), ["name"] = Tr(l!["name"], lang), ["folder"] = S(l, "folder"), ["minutes"] = I(l, "minutes"), ["courseId"] = I(l, "courseId"),
         })),
