@@ -950,7 +950,7 @@ public class WebService
         if (AppState.UserId == 0) return new WebApiResponse { success = false, errorMessage = "User Id is 0" };
 
         string[] versionSplit = AppInfo.VersionString.Split('.');
-        string version5 = $"{versionSplit[0]}.{versionSplit[1]}.{versionSplit[2]}";
+        string appVersion = $"{versionSplit[0]}.{versionSplit[1]}.{versionSplit[2]}";
 
       
         var registerData = new RegisterDevice5
@@ -963,7 +963,7 @@ public class WebService
             Platform = DeviceInfo.Platform.ToString(),
             Idiom = DeviceInfo.Idiom.ToString(),
             DeviceType = DeviceInfo.DeviceType.ToString(),
-            AppVersion = version5,
+            AppVersion = appVersion,
             AppBuild = AppState.BuildVersion,
             UserId = AppState.UserId,
             FcmToken = firebaseToken
