@@ -2,9 +2,9 @@ using System.IO;
 using Java.Lang;
 using Exception = System.Exception;
 using Math = System.Math;
-using OtaliaStudios.TranscoderLib;
-using OtaliaStudios.TranscoderLib.Strategy;
-using OtaliaStudios.TranscoderLib.Strategy.Size;
+using Com.Otaliastudios.Transcoder;
+using Com.Otaliastudios.Transcoder.Strategy;
+using Com.Otaliastudios.Transcoder.Strategy.Size;
 using Thread = System.Threading.Thread;
 
 namespace AttendMobile.PlatformUtils

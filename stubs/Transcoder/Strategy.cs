@@ -1,8 +1,8 @@
 // Stands in for the video transcoder library's track strategies and resizers (what size, bit rate,
 // frame rate and key-frame spacing the output gets).
-using OtaliaStudios.TranscoderLib.Strategy.Size;
+using Com.Otaliastudios.Transcoder.Strategy.Size;
 
-namespace OtaliaStudios.TranscoderLib.Strategy
+namespace Com.Otaliastudios.Transcoder.Strategy
 {
     public sealed class DefaultVideoStrategy
     {
@@ -74,7 +74,7 @@ namespace OtaliaStudios.TranscoderLib.Strategy
     }
 }
 
-namespace OtaliaStudios.TranscoderLib.Strategy.Size
+namespace Com.Otaliastudios.Transcoder.Strategy.Size
 {
     public interface IResizer
     {

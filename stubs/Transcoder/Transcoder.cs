@@ -3,9 +3,9 @@
 using System.Diagnostics;
 using System.Globalization;
 using System.Text.Json;
-using OtaliaStudios.TranscoderLib.Strategy;
+using Com.Otaliastudios.Transcoder.Strategy;
 
-namespace OtaliaStudios.TranscoderLib
+namespace Com.Otaliastudios.Transcoder
 {
     public interface ITranscoderListener
     {
