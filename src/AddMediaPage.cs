@@ -163,7 +163,7 @@ public class AddMediaPage : AttendContentPage
 				AbConsole.Log("MEDIA","The VIDEO is : " + lengthInBytes + " bytes");
 				AbConsole.Log("MEDIA", "The VIDEO is : " + lengthDisplay);
 				MediaService mediaService = new MediaService();
-				var compRes = await mediaService.ShrinkToMp4Async(localFilePath, outFileNameAndPath, amxCodePnProgress);
+				var compRes = await mediaService.ShrinkToMp4Async(localFilePath, outFileNameAndPath, encodeProgress);
 				AbConsole.Log("MEDIA", "Convert Res: " + compRes.success);
 				if (compRes.success)
 				{
@@ -239,7 +239,7 @@ public class AddMediaPage : AttendContentPage
 	/// <summary>
 	/// Only whole-percent changes are sent to the web UI, to limit ExecJS calls while encoding.
 	/// </summary>
-	public void amxCodePnProgress(double progress)
+	public void encodeProgress(double progress)
 	{
 		var iprog = (int)progress;
 		if (iprog != _lastEncodeProgress)

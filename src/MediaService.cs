@@ -16,19 +16,18 @@ namespace AttendMobile
     {
         public string TestMediaService(string input)
         {
-            string r = "Android: " + input;
-            return r;
+            return "Android: " + input;
         }
 
      //   method only called on android
-        public async Task<CompressResults> ShrinkToMp4Async(string fileNameAndPath, string downloadFilePath, Action<double> videoProgress)
+        public async Task<CompressResults> ShrinkToMp4Async(string fileNameAndPath, string outFileNameAndPath, Action<double> videoProgress)
         {
             try
             {
                 var transcoder = new PlatformUtils.VideoTranscoder();
                  // The whole transcoded video is held in memory before it is written out.
                  var stream = await transcoder.TranscodeVideoAsync(fileNameAndPath, videoProgress);
-                 using (var fileStream = new FileStream(downloadFilePath, FileMode.Create))
+                 using (var fileStream = new FileStream(outFileNameAndPath, FileMode.Create))
                  {
                      // Synchronous copy; for large videos it blocks the calling thread.
                      stream.CopyTo(fileStream);
@@ -45,8 +44,7 @@ namespace AttendMobile
 		//   method only called on android
 		public async Task<bool> ShrinkImageJpgAsync(string fileNameAndPath, string outFileNameAndPath)
         {
-            // 600f is passed as the size limit to the shared resizer.
-            return ImageResizerStatic.ShrinkImage(fileNameAndPath, outFileNameAndPath, 600f);
+            return ImageResizerStatic.ShrinkImage(fileNameAndPath, outFileNameAndPath, Constants.PHOTO_MAX_DIM);
         }
 	}
 }

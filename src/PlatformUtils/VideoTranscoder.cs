@@ -17,14 +17,14 @@ namespace AttendMobile.PlatformUtils
     {
         public async Task<Stream> TranscodeVideoAsync(string sourceVideoPath, Action<double> videoProgress)
         {
-            var avAssetExportSession = new AVAssetExportSession(sourceVideoPath);
+            var transcodeSession = new TranscodeSession(sourceVideoPath);
             // Random name with its extension replaced by .mp4, so repeated calls do not collide in
             // the temp folder.
             var outputFilePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName().Split('.')[0] + ".mp4");
-            avAssetExportSession.OutputPath = outputFilePath;
-            avAssetExportSession.videoProgress = videoProgress;
+            transcodeSession.OutputPath = outputFilePath;
+            transcodeSession.videoProgress = videoProgress;
 
-            await avAssetExportSession.ExportTaskAsync();
+            await transcodeSession.ExportTaskAsync();
 
             var output = new MemoryStream();
             using (Stream source = File.OpenRead(outputFilePath))
@@ -47,7 +47,7 @@ namespace AttendMobile.PlatformUtils
         /// Wraps the callback-based transcoder as an awaitable task. It is a Java.Lang.Object so it
         /// can be passed as the Java listener.
         /// </summary>
-        class AVAssetExportSession : Java.Lang.Object, ITranscoderListener
+        class TranscodeSession : Java.Lang.Object, ITranscoderListener
         {
             string _assetPath;
             SemaphoreSlim _semaphore;
@@ -56,7 +56,7 @@ namespace AttendMobile.PlatformUtils
 
             public string OutputPath { get; set; }
 
-            public AVAssetExportSession(string assetPath)
+            public TranscodeSession(string assetPath)
             {
                 _assetPath = assetPath;
                 // Starts with a count of 1. The first wait takes it, and the second wait only
@@ -67,13 +67,13 @@ namespace AttendMobile.PlatformUtils
             public async Task ExportTaskAsync()
             {
                 // The output is scaled so neither side exceeds 720.
-                var mine = new DefaultVideoStrategy.Builder()
+                var videoStrategy = new DefaultVideoStrategy.Builder()
                     .AddResizer(new AtMostResizer(720, 720))
                     .BitRate(4096 * 1000)
                     .FrameRate(30)
                     .KeyFrameInterval(3f)
                     .Build();
-                var theirs = new DefaultVideoStrategy.Builder()
+                var exactVideoStrategy = new DefaultVideoStrategy.Builder()
                     .AddResizer(new ExactResizer(720, 1280))
                     .BitRate(4096 * 1000)
                     .FrameRate(40)
@@ -90,7 +90,7 @@ namespace AttendMobile.PlatformUtils
 
                 Transcoder.Into(OutputPath)
                           .AddDataSource(_assetPath)
-                          .SetVideoTrackStrategy(mine)
+                          .SetVideoTrackStrategy(videoStrategy)
                           .SetAudioTrackStrategy(audioStrategy)
                           .SetListener(this)
                           .Transcode();
