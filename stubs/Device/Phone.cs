@@ -76,7 +76,7 @@ public class Phone : Android.Webkit.WebView.IEngine
             phone._context = new MauiContext(IPlatformApplication.Current.Services);
             phone._activity = new MainActivity { Intent = push == null ? new Android.Content.Intent("android.intent.action.MAIN") : PushIntent(push) };
             phone._activity.PerformCreate(null);
-            phone._window = (Window)Application.Current.Windows[0];
+            phone._window = Application.Current.Windows[0];
             phone.Attach(phone._window);
         });
         phone.WaitIdle();
