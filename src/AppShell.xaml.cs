@@ -23,13 +23,13 @@ public partial class AppShell : Shell
 
 
         AppState.GetAppFreshOrUpdateStatus();
-        bool downLoadMainPageJson = false;
+        bool createTables = false;
         if (AppState.IsFreshInsatll || AppState.IsUpdate)
         {
-            downLoadMainPageJson = true;
+            createTables = true;
         }
 
-        await App.Repo.InitRepo(downLoadMainPageJson);
+        await App.Repo.InitRepo(createTables);
 
         // A UI version of 0 means no UI has been downloaded yet, so the download page runs first
         // and StartApp is deferred to its callback.
@@ -130,9 +130,9 @@ public partial class AppShell : Shell
             await AppState.SetSelectedChildAndName(childId);
         }
 
-        int practiceId = 0;
-        int practicePracticeId = 0;
-        int clinicianId = 0;
+        int reminderType = 0;
+        int number2 = 0;
+        int number1 = 0;
         string clickActionToPass = "";
         InfoModal infoModal;
 
@@ -156,24 +156,24 @@ public partial class AppShell : Shell
                 await Navigation.PushModalAsync(new InfoModalPage(infoModal));
                 break;
             case "tftcearnscore":
-                var ys_sessionId = Guid.Parse(actions[1]);
-                await Navigation.PushAsync(new TcEarnScorePage(ys_sessionId));
+                var earnId = Guid.Parse(actions[1]);
+                await Navigation.PushAsync(new TcEarnScorePage(earnId));
                 break;
             case "tftcbcscore":
-                var cs_sessionId = Guid.Parse(actions[1]);
-                Guid cs_id = Guid.NewGuid();
-                await Navigation.PushAsync(new TcBehContractScorePage(cs_sessionId, cs_id, true));
+                var bcId = Guid.Parse(actions[1]);
+                Guid bcSessionId = Guid.NewGuid();
+                await Navigation.PushAsync(new TcBehContractScorePage(bcId, bcSessionId, true));
                 break;
             case "tftcyouthcheckin":
                 await Navigation.PushAsync(new TcYouthCheckInPage(DateTime.Today));
                 break;
 
             case "newmessage":
-                int _nforUserId = int.Parse(actions[2]);
+                int forUserId = int.Parse(actions[2]);
                 Guid newMessageId = Guid.Parse(actions[1]);
                 // If the conversation with this user is already on screen the message is fed into
                 // it instead of stacking a second copy of the same page.
-                if (AppState.OpenMessageUserPage != null && AppState.OpenMessageUserPage.ForUserId == _nforUserId)
+                if (AppState.OpenMessageUserPage != null && AppState.OpenMessageUserPage.ForUserId == forUserId)
                 {
                     await AppState.OpenMessageUserPage.NewMessageRecieved(newMessageId);
                 }
@@ -185,51 +185,51 @@ public partial class AppShell : Shell
                     if (appIsOpen)
                     {
                         if(await DisplayAlert("New Message", "You have a new message, would you like to view it now?", "Yes", "Later")){
-                            await Navigation.PushAsync(new MessageUserPage(_nforUserId, newMessageId));
+                            await Navigation.PushAsync(new MessageUserPage(forUserId, newMessageId));
                         }
                     } else 
                     {
-                        await Navigation.PushAsync(new MessageUserPage(_nforUserId, newMessageId));
+                        await Navigation.PushAsync(new MessageUserPage(forUserId, newMessageId));
                     }
                 }
                 break;
             case "fctscore":
-                var fctsessionId = Guid.Parse(actions[1]);
-                await Navigation.PushAsync(new FctSessionPage(fctsessionId, null, true));
+                var fctId = Guid.Parse(actions[1]);
+                await Navigation.PushAsync(new FctSessionPage(fctId, null, true));
                 break;
             case "tsscore":
-                var tssessionId = Guid.Parse(actions[1]);
-                await Navigation.PushAsync(new TsSessionPage(tssessionId, null, true));
+                var tsId = Guid.Parse(actions[1]);
+                await Navigation.PushAsync(new TsSessionPage(tsId, null, true));
                 break;
             case "reward":
-                Guid? rewardlistId;
-                // "*" means no specific reward list, passed on as null: every reward of today.
+                Guid? routineId;
+                // "*" means no specific routine, passed on as null: every reward of today.
                 if (actions[1] == "*")
                 {
-                    rewardlistId = null;
+                    routineId = null;
                 }
                 else
                 {
-                    rewardlistId = Guid.Parse(actions[1]);
+                    routineId = Guid.Parse(actions[1]);
                 }
-                await Navigation.PushAsync(new ReinforcerViewPage(rewardlistId));
+                await Navigation.PushAsync(new ReinforcerViewPage(routineId));
                 break;
             case "reminder":
-                practiceId = int.Parse(actions[1]);
-                clinicianId = int.Parse(actions[2]);
+                reminderType = int.Parse(actions[1]);
+                number1 = int.Parse(actions[2]);
 
-                // Only practice 101 carries a sub-practice id in field 3; for any other practice
-                // it is forced to 0, so e.g. "reminder:101:7:12" passes "101:7:12" and
+                // Only type 101 carries a second number in field 3; for any other type it is
+                // forced to 0, so e.g. "reminder:101:7:12" passes "101:7:12" and
                 // "reminder:5:7" passes "5:7:0".
-                if (practiceId == 101)
+                if (reminderType == 101)
                 {
-                    practicePracticeId = int.Parse(actions[3]);
+                    number2 = int.Parse(actions[3]);
                 }
                 else
                 {
-                    practicePracticeId = 0;
+                    number2 = 0;
                 }
-                clickActionToPass = $"{practiceId}:{clinicianId}:{practicePracticeId}";
+                clickActionToPass = $"{reminderType}:{number1}:{number2}";
                 await Navigation.PushAsync(new PracticeReminderPage(clickActionToPass));
                 break;
             case "checkin":
@@ -246,13 +246,13 @@ public partial class AppShell : Shell
                 break;
 
             default:
-                InfoModal _infoModal = new InfoModal()
+                infoModal = new InfoModal()
                 {
                     title = tilte,
                     message = "<div style='white-space: pre-line'>" + body + "</div>",
                     toolId = 3
                 };
-                await Navigation.PushModalAsync(new InfoModalPage(_infoModal));
+                await Navigation.PushModalAsync(new InfoModalPage(infoModal));
                 break;
         }
     }
@@ -410,11 +410,11 @@ public partial class AppShell : Shell
         if (AppState.SelectedChildId != 0)
         {
             // This blocks the calling thread until the child has been read from the repository.
-            var cName = Task.Run(async () =>
+            var child = Task.Run(async () =>
             {
                 return await App.Repo.ChildGet(AppState.SelectedChildId);
             }).Result;
-            setTitle(cName.firstName);
+            setTitle(child.firstName);
         } 
         else
         {
