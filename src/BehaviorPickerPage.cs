@@ -31,8 +31,8 @@ public class BehaviorPickerPage : AttendContentPage
 			
 			// The callback runs before the page is popped.
 			case "BehaviorPicked":
-				var beavId = Guid.Parse(data.ToString());
-				_BehaviorPickedAction(beavId);
+				var behaviorId = Guid.Parse(data.ToString());
+				_BehaviorPickedAction(behaviorId);
 				await Navigation.PopAsync();
 				break;
 			

@@ -158,10 +158,10 @@ public partial class DownloadPage : ContentPage
     System.IO.Compression.ZipFile.ExtractToDirectory(localZipPath, localExtractPath, true);
     File.Delete(localZipPath);
     int v = this.getMobileUiVersionFromVerFile(Path.Combine(localExtractPath, "ver.txt"));
-    string branding = this.getBrandingFromFile(Path.Combine(localExtractPath, "colorDroid.txt"));
+    string brandingTintColor = this.getBrandingTintColorFromFile(Path.Combine(localExtractPath, "colorDroid.txt"));
     Downloader.ExtractRes res = new Downloader.ExtractRes();
     res.mobileUiVer = v;
-    res.brandingTintColor = branding;
+    res.brandingTintColor = brandingTintColor;
     return (res);
   }
 
@@ -172,7 +172,7 @@ public partial class DownloadPage : ContentPage
     return Convert.ToInt32(File.ReadAllText(file));
   }
 
-  string getBrandingFromFile(string file)
+  string getBrandingTintColorFromFile(string file)
   {
     return File.ReadAllText(file);
   }

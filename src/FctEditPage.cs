@@ -115,8 +115,8 @@ public class FctEditPage : AttendContentPage
     {
         // Nothing is deleted unless the user accepts the native alert; the text comes from the web
         // view.
-        var confirmDeleteDevice = await DisplayAlert(confrimAlert.title, confrimAlert.message, confrimAlert.accept, confrimAlert.cancel);
-        if (confirmDeleteDevice)
+        var confirmDelete = await DisplayAlert(confrimAlert.title, confrimAlert.message, confrimAlert.accept, confrimAlert.cancel);
+        if (confirmDelete)
         {
             // _fctId is deleted, not an id from the alert data.
             await App.Repo.FctDelete(_fctId);

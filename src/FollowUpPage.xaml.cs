@@ -112,18 +112,18 @@ namespace AttendMobile
                     updateBehaviors = true;
                     isAddBehavior = true;
                     addingBehaviorId = System.Guid.NewGuid();
-                    // data must hold the child id as an integer string; int.Parse throws on
-                    // anything else.
-                    int childid = int.Parse(data.ToString());
-                    await Navigation.PushAsync(new BehaviorEditPage(addingBehaviorId, childid, true));
+                    // data must hold the behavior category id as an integer string; int.Parse
+                    // throws on anything else.
+                    int behaviorCategoryId = int.Parse(data.ToString());
+                    await Navigation.PushAsync(new BehaviorEditPage(addingBehaviorId, behaviorCategoryId, true));
                     break;
                 case "EditBehavior":
                     updateBehaviors = true;
                     isAddBehavior = false;
                     // data must be the behavior's Guid as a string; Guid.Parse throws otherwise.
                     addingBehaviorId = System.Guid.Parse(data.ToString());
-                    // Child id 0 and false tell the editor this is an edit of an existing behavior
-                    // rather than a new one.
+                    // Category id 0 and false tell the editor this is an edit of an existing
+                    // behavior rather than a new one.
                     await Navigation.PushAsync(new BehaviorEditPage(addingBehaviorId, 0, false));
                     break;
                 case "FuChBehAllGet":  // Get BAll stats for followup page.
@@ -750,28 +750,28 @@ namespace AttendMobile
         private async Task UpdateChildBehaviors()
         {
             int childid = AppState.SelectedChildId;
-            ChildBehavior child = null;
+            ChildBehavior childBehavior = null;
             List<ChildBehavior> list = await App.Repo.BehaviorsWithSelectedForChild(childid);
             if (isAddBehavior)
             {
                 // For an add, the editor may have been left without saving, so a missing row is
                 // expected; returning early keeps updateBehaviors set, so the lookup repeats on
                 // the next appearance.
-                child = list.FirstOrDefault(b => b.id == addingBehaviorId);
-                if (child == null)
+                childBehavior = list.FirstOrDefault(b => b.id == addingBehaviorId);
+                if (childBehavior == null)
                 {
                     return;
                 }
             } else
             {
                 // For an edit the behavior is expected to exist; First throws if it does not.
-                child = list.First(b => b.id == addingBehaviorId);
+                childBehavior = list.First(b => b.id == addingBehaviorId);
             }
 
-            string childDataJson = JsonUtil.SafeJson(JsonSerializer.Serialize(child));
+            string childBehaviorJson = JsonUtil.SafeJson(JsonSerializer.Serialize(childBehavior));
             // The bool is lowercased so it reads as a JavaScript true or false literal, e.g.
             // updateBehaviorMobile(false, '...').
-            string funct = $"updateBehaviorMobile({isAddBehavior.ToString().ToLower()}, '{childDataJson}');";
+            string funct = $"updateBehaviorMobile({isAddBehavior.ToString().ToLower()}, '{childBehaviorJson}');";
             ExecJS(funct);
             updateBehaviors = false;
         }

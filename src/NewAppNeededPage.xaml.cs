@@ -37,8 +37,8 @@ public partial class NewAppNeededPage : AttendContentPage
             }
             case "PlayStore":
                 var url = "https://play.google.com/store/apps/details?id=com.melrolio.attendpc";
-                var ok1 = await Launcher.TryOpenAsync(url);
-                if (!ok1) DisplayAlert("Error", "Could not open the PlayStore", "OK");
+                var opened = await Launcher.TryOpenAsync(url);
+                if (!opened) DisplayAlert("Error", "Could not open the PlayStore", "OK");
                 break;
         }
     }

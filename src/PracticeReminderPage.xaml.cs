@@ -51,12 +51,12 @@ public partial class PracticeReminderPage : AttendContentPage
     string replacement1 = "";
     string replacement2 = "";
     if (_type == 101) {
-      ChildBehavior CB = await App.Repo.ChildBehaviorGetByDisplayOrder(_number1);
-      if (CB != null) { replacement1 = CB.replacement; }
+      ChildBehavior childBehavior = await App.Repo.ChildBehaviorGetByDisplayOrder(_number1);
+      if (childBehavior != null) { replacement1 = childBehavior.replacement; }
       // A second number of 0 means there is only one behaviour to show.
       if (_number2 > 0) {
-        CB = await App.Repo.ChildBehaviorGetByDisplayOrder(_number2);
-        if (CB != null) { replacement2 = CB.replacement; }
+        childBehavior = await App.Repo.ChildBehaviorGetByDisplayOrder(_number2);
+        if (childBehavior != null) { replacement2 = childBehavior.replacement; }
       }
     }
     if (_type == 101 || _type == 103) {

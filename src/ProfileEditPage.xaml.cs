@@ -69,7 +69,7 @@ public partial class ProfileEditPage : AttendContentPage
     private async Task GetProfile()
     {
         var parent = await App.Repo.ParentGet();
-        var profObj = JsonSerializer.Serialize(new Profile()
+        var profileJson = JsonSerializer.Serialize(new Profile()
         {
             userId = AppState.UserId,
             appDeviceId = AppState.AppDeviceId,
@@ -80,7 +80,7 @@ public partial class ProfileEditPage : AttendContentPage
         });
         // The JSON is embedded inside a single-quoted JS string literal, so it has to pass through
         // SafeJson before it is interpolated.
-        var json = JsonUtil.SafeJson(profObj);
+        var json = JsonUtil.SafeJson(profileJson);
         var js = $"setDataJson('{json}');";
         ExecJS(js);
     }

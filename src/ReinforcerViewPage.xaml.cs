@@ -38,16 +38,16 @@ public partial class ReinforcerViewPage : AttendContentPage
     // Both branches send the same callback, so the web page gets a plain array either way,
     // possibly empty.
     if (this._routineId.HasValue) {
-      string json1 = JsonUtil.SafeJson(JsonSerializer.Serialize(
+      string json = JsonUtil.SafeJson(JsonSerializer.Serialize(
           rewards.FindAll(r => r.routineId == this._routineId.Value)
       ));
-      string script1 = "dataLoadedJson('" + json1 + "');";
-      this.ExecJS(script1);
+      string script = "dataLoadedJson('" + json + "');";
+      this.ExecJS(script);
     }
     else {
-      string json2 = JsonUtil.SafeJson(JsonSerializer.Serialize(rewards));
-      string script2 = "dataLoadedJson('" + json2 + "');";
-      this.ExecJS(script2);
+      string json = JsonUtil.SafeJson(JsonSerializer.Serialize(rewards));
+      string script = "dataLoadedJson('" + json + "');";
+      this.ExecJS(script);
     }
   }
 }

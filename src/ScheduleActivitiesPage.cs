@@ -54,8 +54,8 @@ public class ScheduleActivitiesPage : AttendContentPage
                 await SaveScheduleItemsSortOrder(activitieSortOrder);
                 break;
             case "EditActivity":
-                var seeId = Guid.Parse(data.ToString()!);
-                await Navigation.PushAsync(new ScheduleActivitieEditPage(false, _scheduleId, seeId));
+                var scheduleItemId = Guid.Parse(data.ToString()!);
+                await Navigation.PushAsync(new ScheduleActivitieEditPage(false, _scheduleId, scheduleItemId));
                 break;
         }
     }

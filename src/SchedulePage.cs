@@ -114,9 +114,9 @@ public class SchedulePage : AttendContentPage
         isAddingSchedule = false;
 
         // SafeJson is applied before the text goes inside single quotes in the script.
-        string str2 = JsonUtil.SafeJson(JsonSerializer.Serialize(ScheduleEditData, new JsonSerializerOptions()));
-        string script2 = "dataLoadedJson('" + str2 + "');";
-        ExecJS(script2);
+        string str = JsonUtil.SafeJson(JsonSerializer.Serialize(ScheduleEditData, new JsonSerializerOptions()));
+        string script = "dataLoadedJson('" + str + "');";
+        ExecJS(script);
     }
 }
 

@@ -63,9 +63,9 @@ namespace AttendMobile
                 childId = id,
                 strategiesWithSelected = await App.Repo.ChildStrategiesForChild(id)
             };
-            string str2 = JsonUtil.SafeJson(JsonSerializer.Serialize(childStrategiesWithSelected, new JsonSerializerOptions()));
-            string script2 = "mobleDataCallback('" + str2 + "');";
-            ExecJS(script2);
+            string str = JsonUtil.SafeJson(JsonSerializer.Serialize(childStrategiesWithSelected, new JsonSerializerOptions()));
+            string script = "mobleDataCallback('" + str + "');";
+            ExecJS(script);
         }
 
         private async Task SaveStrategies(ChildStrategiesWithSelected childStrategiesWithSelected)

@@ -86,7 +86,7 @@ namespace AttendMobile
                     notifications.Add(notif);
             }
       
-            TcBehaviorContractEdit json = new()
+            TcBehaviorContractEdit bcEdit = new()
             {
                 incentives = await App.Repo.ChildReinforcersGet(childId),
                 scoredCount = await App.Repo.TcBehaviorContractSessionCountGet(_bcId),
@@ -97,8 +97,8 @@ namespace AttendMobile
 
             // The JSON is passed through SafeJson because it is embedded inside a single-quoted
             // JavaScript string.
-            string data = JsonUtil.SafeJson(JsonSerializer.Serialize(json));
-            var js = "dataLoadedJson('" + data + "');";
+            string json = JsonUtil.SafeJson(JsonSerializer.Serialize(bcEdit));
+            var js = "dataLoadedJson('" + json + "');";
             ExecJS(js);
         }
 

@@ -8,7 +8,7 @@ namespace AttendMobile
     /// </summary>
     public class TcIncentiveAddPage : AttendContentPage
     {
-        public TcIncentiveAddPage(Guid eId) : base(false)
+        public TcIncentiveAddPage(Guid incentiveId) : base(false)
         {
         }
 

@@ -47,19 +47,19 @@ public partial class TcPowerStrugglePage : AttendContentPage
     #region MOBILE_CALLABLE
     private async Task LoadData()
     {
-        var ttt = await App.Repo.TcPowerStruggleGet(_psId);
-        if (ttt == null)
+        var powerStruggle = await App.Repo.TcPowerStruggleGet(_psId);
+        if (powerStruggle == null)
         {
             // isNew tells the web view this record has not been stored yet.
-            ttt = new TcPowerStruggle()
+            powerStruggle = new TcPowerStruggle()
             {
                 id = _psId,
                 childId = AppState.SelectedChildId,
                 isNew = true
             };
         }
-        string qjson = SafeJson(JsonSerializer.Serialize(ttt));
-        string js = $"dataLoadedJson('{qjson}');";
+        string json = SafeJson(JsonSerializer.Serialize(powerStruggle));
+        string js = $"dataLoadedJson('{json}');";
 
         ExecJS(js);
     }

@@ -60,9 +60,9 @@ public partial class TcPowerStrugglesTrackPage : AttendContentPage
                 await Navigation.PushAsync(new TcPowerStrugglePage(Guid.NewGuid()));
                 break;
             case "TcPowerStruggleView":
-                Guid boardId = Guid.Parse(data.ToString());
+                Guid powerStruggleId = Guid.Parse(data.ToString());
                 updatePageData = true;
-                await Navigation.PushAsync(new TcPowerStrugglePage(boardId));
+                await Navigation.PushAsync(new TcPowerStrugglePage(powerStruggleId));
                 break;
         }
     }
@@ -70,11 +70,11 @@ public partial class TcPowerStrugglesTrackPage : AttendContentPage
     #region MOBILE_CALLABLE
     private async Task LoadData()
     {
-        var c = AppState.SelectedChildId;
-        var ttt = await App.Repo.TcPowerStrugglesGet(c, _pageNumber);
-        string ttJson = SafeJson(JsonSerializer.Serialize(ttt));
+        var childId = AppState.SelectedChildId;
+        var powerStruggles = await App.Repo.TcPowerStrugglesGet(childId, _pageNumber);
+        string powerStrugglesJson = SafeJson(JsonSerializer.Serialize(powerStruggles));
         // The page number is sent with the data so the web view knows which page it shows.
-        string js = $"dataLoadedJson({_pageNumber}, '{ttJson}');";
+        string js = $"dataLoadedJson({_pageNumber}, '{powerStrugglesJson}');";
 
         ExecJS(js);
     }

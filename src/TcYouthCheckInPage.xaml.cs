@@ -49,11 +49,11 @@ public partial class TcYouthCheckInPage : AttendContentPage
 
     private async Task GetCheckIn()
     {
-        var cit = await App.Repo.TcYouthCheckInInGet(AppState.SelectedChildId, _date);
-        string citJson = SafeJson(JsonSerializer.Serialize(cit));
+        var yci = await App.Repo.TcYouthCheckInInGet(AppState.SelectedChildId, _date);
+        string yciJson = SafeJson(JsonSerializer.Serialize(yci));
         // The date is also sent as yyyy-MM-dd, e.g. 2024-03-05, so the web view has it even when
         // no check-in exists.
-        string js = $"dataLoadedJson('{citJson}', '{_date.Date.ToString("yyyy-MM-dd")}');";
+        string js = $"dataLoadedJson('{yciJson}', '{_date.Date.ToString("yyyy-MM-dd")}');";
 
         ExecJS(js);
     }

@@ -66,8 +66,8 @@ public partial class TcYouthCiHistoryPage : AttendContentPage
     #region MOBILE_CALLABLE
     private async Task GetCheckInDays()
     {
-        var c = AppState.SelectedChildId;
-        var cis = await App.Repo.TcYouthCheckInsGet(c, _pageNumber);
+        var childId = AppState.SelectedChildId;
+        var cis = await App.Repo.TcYouthCheckInsGet(childId, _pageNumber);
         var cisJson = SafeJson(JsonSerializer.Serialize(cis));
         var js = $"dataLoadedJson({_pageNumber}, '{cisJson}');";
 
