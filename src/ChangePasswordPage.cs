@@ -32,10 +32,8 @@ public class ChangePasswordPage : AttendContentPage
                 break;
 
             case "ValidatePassword":
-                string password;
                 // The password comes from the web page as plain text.
-                password = data.ToString();
-                await ValidatePassword(password);
+                await ValidatePassword(data.ToString());
                 break;
 
             case "SetPassword":

@@ -62,8 +62,7 @@ public class CheckInPage : AttendContentPage
                 await Navigation.PushAsync(new NotificationsPage());
                 break;
             case "GetRewards":
-				var rewardsPage = new CheckInRewardsViewPage(_date);
-				await Navigation.PushAsync(rewardsPage);
+				await Navigation.PushAsync(new CheckInRewardsViewPage(_date));
 				break;
 			case "GetRewardStatus":
 				var rewardStatus = await App.Repo.RewardStatusForDate(AppState.SelectedChildId, _date);
@@ -73,8 +72,7 @@ public class CheckInPage : AttendContentPage
 				break;
 			case "CheckInTechnique":
 				var checkInTechniqueHelper = DeserializeMhData<CheckInTechniqueHelper>(data);
-				var techniquePage = new CheckInTechniquePage(_date, checkInTechniqueHelper.routineId);
-				await Navigation.PushAsync(techniquePage);
+				await Navigation.PushAsync(new CheckInTechniquePage(_date, checkInTechniqueHelper.routineId));
 				break;
 			case "CiScored":
 				var checkInHelper = DeserializeMhData<CheckInHelper>(data);
@@ -103,7 +101,7 @@ public class CheckInPage : AttendContentPage
                     childId = AppState.SelectedChildId,
                     date = _date,
                     routineId = checkInRoutineHelper.routineId,
-                    value = (decimal)checkInRoutineHelper.value
+                    value = checkInRoutineHelper.value
                 };
                 await App.Repo.CheckInLightRoutineSave(checkInRoutine, _userName);
                 break;

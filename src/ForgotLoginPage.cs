@@ -28,10 +28,8 @@ public class ForgotLoginPage : AttendContentPage
         switch (method)
         {
             case "SendPasswordReset":
-                string email;
                 // The email is passed on as given; the server decides whether it is valid.
-                email = data.ToString();
-                await SendPasswordReset(email);
+                await SendPasswordReset(data.ToString());
                 break;
 
             case "Cancel":

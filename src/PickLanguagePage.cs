@@ -47,9 +47,7 @@ public class PickLanguagePage : AttendContentPage
                 break;
 
             case "SetLanguage":
-                string lang;
-                lang = data.ToString();
-                await SetLanguage(lang);
+                await SetLanguage(data.ToString());
                 break;
 
             case "Cancel":

@@ -109,8 +109,7 @@ public partial class StartPage : AttendContentPage
                 break;
             case "ValidatePassword":
             {
-                var password = data.ToString();
-                await this.ValidatePassword(password);
+                await this.ValidatePassword(data.ToString());
                 break;
             }
             case "RegisterWithCode":
@@ -121,8 +120,7 @@ public partial class StartPage : AttendContentPage
                 break;
             }
             case "GetCodeInfo":
-                var codeStr = data.ToString();
-                await this.GetCodeInfo(codeStr);
+                await this.GetCodeInfo(data.ToString());
                 break;
         }
     }

@@ -26,17 +26,15 @@ public partial class SytatoPage : AttendContentPage
         switch (method)
         {
             case "ShowFollowUp":
-                var fuIdStr = data.ToString();
                 // The page sends the id as text, so a value that is not a number throws here.
-                var fuId = int.Parse(fuIdStr);
+                var fuId = int.Parse(data.ToString());
                 await ShowFollowUp(fuId);
                 break;
             case "GetDemoNotifs":
                 await GetDemoNotifs();
                 break;
             case "SendDemoNotif":
-                var demoNotifIdStr = data.ToString();
-                var demoNotifId = int.Parse(demoNotifIdStr);
+                var demoNotifId = int.Parse(data.ToString());
                 // Fire-and-forget: the method is async void and shows its own errors.
                 SendDemoNotifcation(demoNotifId);
                 break;

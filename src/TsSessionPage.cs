@@ -63,13 +63,12 @@ public class TsSessionPage : AttendContentPage
         // A new session gets its id here, so save and delete use the same id later.
         if (_isNew)
         {
-            var uid = AppState.UserId;
             _tsSessionId = Guid.NewGuid();
             tsSession = new TsSession()
             {
                 id = _tsSessionId.Value,
                 tsId = _tsId.Value,
-                createdByUserId = uid,
+                createdByUserId = AppState.UserId,
                 sessionDateTime = DateTime.Now,
                 completedIndependently = 0,
                 inProgress = 0,

@@ -59,8 +59,7 @@ public class VisualSchedulePage : AttendContentPage
                 // Only the primary parent may change icons; anyone else's request is ignored.
                 if (!AppState.IsPrimaryParent)
                     break;
-                Guid activityId;
-                activityId = Guid.Parse(data.ToString());
+                var activityId = Guid.Parse(data.ToString());
                 updatePageData = true;
                 await Navigation.PushAsync(new VisualScheduleIconPage(activityId));
                 break;
