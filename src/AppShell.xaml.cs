@@ -221,7 +221,7 @@ public partial class AppShell : Shell
                 // Only type 101 carries a second number in field 3; for any other type it is
                 // forced to 0, so e.g. "reminder:101:7:12" passes "101:7:12" and
                 // "reminder:5:7" passes "5:7:0".
-                if (reminderType == 101)
+                if (reminderType == GlobalConstants.NOTIFICATION_IU_SCHEDULED_BEHAVIORS)
                 {
                     number2 = int.Parse(actions[3]);
                 }
@@ -439,16 +439,16 @@ public partial class AppShell : Shell
         ShellItem shellItem = MTabAttend;
         switch (TabNumber)
         {
-            case 0:
+            case AppState.TAB_LEARN:
                 shellItem = MTabLearn;
                 break;
-            case 1:
+            case AppState.TAB_PLAN:
                 shellItem = MTabPlan;
                 break;
-            case 3:
+            case AppState.TAB_TRACK:
                 shellItem = MTabTrack;
                 break;
-            case 4:
+            case AppState.TAB_CONNECT:
                 shellItem = MTabConnect;
                 break;
         }
@@ -460,7 +460,7 @@ public partial class AppShell : Shell
     
     public void SetLearnTabSelected()
     {
-        SetMainTabSelected(0);
+        SetMainTabSelected(AppState.TAB_LEARN);
     }
 
     public void setColorEg()

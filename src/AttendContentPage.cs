@@ -165,13 +165,13 @@ namespace AttendMobile
             if (anyNeedFollowup == true)
             {
                 AppState.DoingFollowUp = true;
-                // Clears the reload flags for tab indexes 0 to 4, so the main tabs do not reload
-                // behind the follow-up modal.
-                AppState.attendMainPagesNeedReload[0] = false;
-                AppState.attendMainPagesNeedReload[1] = false;
-                AppState.attendMainPagesNeedReload[2] = false;
-                AppState.attendMainPagesNeedReload[3] = false;
-                AppState.attendMainPagesNeedReload[4] = false;
+                // Clears the reload flags of all five tabs, so the main tabs do not reload behind
+                // the follow-up modal.
+                AppState.attendMainPagesNeedReload[AppState.TAB_LEARN] = false;
+                AppState.attendMainPagesNeedReload[AppState.TAB_PLAN] = false;
+                AppState.attendMainPagesNeedReload[AppState.TAB_ATTEND] = false;
+                AppState.attendMainPagesNeedReload[AppState.TAB_TRACK] = false;
+                AppState.attendMainPagesNeedReload[AppState.TAB_CONNECT] = false;
                 await Navigation.PushModalAsync(new NavigationPage(new FollowUpMcPage()));
                 return true;
             }

@@ -146,7 +146,7 @@ namespace AttendMobile
                     await App.Repo.CaregiverInviteSave(_caregiverInvite);
                     // Flags main page index 4 for a reload so the caregiver list reflects the
                     // change.
-                    AppState.attendMainPagesNeedReload[4] = true;
+                    AppState.attendMainPagesNeedReload[AppState.TAB_CONNECT] = true;
                     await Navigation.PopAsync();
                 }
                 catch (Exception ex)

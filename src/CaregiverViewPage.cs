@@ -90,7 +90,7 @@ namespace AttendMobile
                 // untouched and the page open.
                 await App.WebService.SaveCaregiver(caregiverData);
                 await App.Repo.CaregiverSave(_caregiver);
-                AppState.attendMainPagesNeedReload[4] = true;
+                AppState.attendMainPagesNeedReload[AppState.TAB_CONNECT] = true;
                 await Navigation.PopAsync();
             }
             catch (Exception ex)
@@ -146,7 +146,7 @@ namespace AttendMobile
                     _caregiver.isActive = false;
                     await App.Repo.CaregiverSave(_caregiver);
                     // Main page index 4 is flagged for reload after a change.
-                    AppState.attendMainPagesNeedReload[4] = true;
+                    AppState.attendMainPagesNeedReload[AppState.TAB_CONNECT] = true;
                     await Navigation.PopAsync();
                 }
                 catch (Exception ex)

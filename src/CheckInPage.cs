@@ -181,6 +181,6 @@ public class CheckInPage : AttendContentPage
 		ExecJS(jsFunction);
 
 		// New Data on Agenda, so flag it to update
-		AppState.attendMainPagesNeedReload[2] = true; // AGENDA
+		AppState.attendMainPagesNeedReload[AppState.TAB_ATTEND] = true; // AGENDA
     }
 }

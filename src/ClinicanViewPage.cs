@@ -55,7 +55,7 @@ namespace AttendMobile
             {
                 _parentClinician.hasPermission = hasPermission;
                 await App.Repo.ParentClinicianSave(_parentClinician);
-                AppState.attendMainPagesNeedReload[4] = true;
+                AppState.attendMainPagesNeedReload[AppState.TAB_CONNECT] = true;
                 // Saved locally only; the change reaches the server on the next sync, so no online
                 // check is needed.
                 App.Repo.NewDataForSync = true;

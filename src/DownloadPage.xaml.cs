@@ -68,10 +68,10 @@ public partial class DownloadPage : ContentPage
       // With both packages downloaded, downloadRes holds only the branding result, so the base
       // result is not checked.
       if (!_brandingOnly) {
-        downloadRes = await StartAsyncDownload("m");
+        downloadRes = await StartAsyncDownload(Constants.DEFAULT_BRANDING);
       }
       //- if !useDefault, download this people
-      if (AppState.Branding != "m") {
+      if (AppState.Branding != Constants.DEFAULT_BRANDING) {
         downloadRes = await StartAsyncDownload(AppState.Branding);
       } else if (AppState.NeedsDownloadUi()) {
         //when selecting audience from branding settings page

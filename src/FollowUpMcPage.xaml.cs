@@ -416,10 +416,11 @@ public class FollowUpMcPage : AttendContentPage
         App.Repo.NewDataForSync = true;
         AppState.DoingFollowUp = false;
 
-        // Flags main pages 1 to 3 to reload, since the follow-up may have changed data they show.
-        AppState.attendMainPagesNeedReload[1] = true;
-        AppState.attendMainPagesNeedReload[2] = true;
-        AppState.attendMainPagesNeedReload[3] = true;
+        // Flags the Plan, Attend and Track tabs to reload, since the follow-up may have changed
+        // data they show.
+        AppState.attendMainPagesNeedReload[AppState.TAB_PLAN] = true;
+        AppState.attendMainPagesNeedReload[AppState.TAB_ATTEND] = true;
+        AppState.attendMainPagesNeedReload[AppState.TAB_TRACK] = true;
         await Navigation.PopModalAsync();
         ((AppShell)Shell.Current).ReturnFromFollowUpMc(_currentChildId);
     }
@@ -577,7 +578,7 @@ public class FollowUpMcPage : AttendContentPage
                     strategyId = css.strategyId,
                     childId = d.child.id,
                     isDeleted = false,
-                    syncStatus = 1,
+                    syncStatus = SyncStatus.New,
                 };
                 await App.Repo.ChildStrategySet(css.isSelected, childStrategy);
             }
@@ -604,7 +605,7 @@ public class FollowUpMcPage : AttendContentPage
                     // Each step gets a fresh id, so ids sent by the view are discarded.
                     tss.id = Guid.NewGuid();
                     tss.tsId = tsId;
-                    tss.syncStatus = 1;
+                    tss.syncStatus = SyncStatus.New;
                     await App.Repo.TsStepSave(tss);
                 }
                 foreach (var tsn in d.notifications)

@@ -99,13 +99,14 @@ namespace AttendMobile
                     AbConsole.Log("FU", "EntityDirty Called?");
                     break;
                 // Leaves the follow-up without marking it implemented, but still flags data for
-                // sync and asks main pages 1 to 3 to reload, as followUpCompleted does.
+                // sync and asks the Plan, Attend and Track tabs to reload, as followUpCompleted
+                // does.
                 case "closemodal":
                     App.Repo.NewDataForSync = true;
                     AppState.DoingFollowUp = false;
-                    AppState.attendMainPagesNeedReload[1] = true;
-                    AppState.attendMainPagesNeedReload[2] = true;
-                    AppState.attendMainPagesNeedReload[3] = true;
+                    AppState.attendMainPagesNeedReload[AppState.TAB_PLAN] = true;
+                    AppState.attendMainPagesNeedReload[AppState.TAB_ATTEND] = true;
+                    AppState.attendMainPagesNeedReload[AppState.TAB_TRACK] = true;
                     await Navigation.PopModalAsync();
                     break;
                 case "AddBehavior":
@@ -411,17 +412,17 @@ namespace AttendMobile
         }
 
         /// <summary>
-        /// Marks the follow-up implemented first, then flags sync and reloads of main pages 1 to 3
-        /// before closing the modal, so those pages pick up the saved changes.
+        /// Marks the follow-up implemented first, then flags sync and reloads of the Plan, Attend
+        /// and Track tabs before closing the modal, so those pages pick up the saved changes.
         /// </summary>
         private async Task followUpCompleted()
         {
             await App.Repo.ImplementParentFollowUp(_followUpId);
             App.Repo.NewDataForSync = true;
             AppState.DoingFollowUp = false;
-            AppState.attendMainPagesNeedReload[1] = true;
-            AppState.attendMainPagesNeedReload[2] = true;
-            AppState.attendMainPagesNeedReload[3] = true;
+            AppState.attendMainPagesNeedReload[AppState.TAB_PLAN] = true;
+            AppState.attendMainPagesNeedReload[AppState.TAB_ATTEND] = true;
+            AppState.attendMainPagesNeedReload[AppState.TAB_TRACK] = true;
             await Navigation.PopModalAsync();
         }
 
@@ -564,10 +565,10 @@ namespace AttendMobile
                         strategyId = cs.strategyId,
                         childId = followUpData.child.id,
                         isDeleted = false,
-                        syncStatus = 1
+                        syncStatus = SyncStatus.New
                     };
                     // isSelected decides inside ChildStrategySet whether the link is set or
-                    // cleared; syncStatus 1 is the value this page always sends.
+                    // cleared; SyncStatus.New is the value this page always sends.
                     await App.Repo.ChildStrategySet(cs.isSelected, cStrategy);
                 }
                 await followUpCompleted();
@@ -595,7 +596,7 @@ namespace AttendMobile
                         // Steps always get fresh ids, so any ids the web page sent are discarded.
                         s.id = Guid.NewGuid();
                         s.tsId = tsId;
-                        s.syncStatus = 1;
+                        s.syncStatus = SyncStatus.New;
                         await App.Repo.TsStepSave(s);
                     }
 

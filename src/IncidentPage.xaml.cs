@@ -115,7 +115,7 @@ public partial class IncidentPage : AttendContentPage
                 strategies = "",
                 isDeleted = false,
                 medias = [],
-                syncStatus = 1
+                syncStatus = SyncStatus.New
             };
         }
         else

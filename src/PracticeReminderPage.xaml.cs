@@ -21,7 +21,7 @@ public partial class PracticeReminderPage : AttendContentPage
     _number1 = int.Parse(pcs[1]);
     // A second behaviour number is read only for type 101; otherwise _number2 stays 0 and no
     // second lookup happens.
-    if (_type == 101 && pcs.Length > 2) {
+    if (_type == GlobalConstants.NOTIFICATION_IU_SCHEDULED_BEHAVIORS && pcs.Length > 2) {
       _number2 = int.Parse(pcs[2]);
     }
 
@@ -50,7 +50,7 @@ public partial class PracticeReminderPage : AttendContentPage
     string routineName = "";
     string replacement1 = "";
     string replacement2 = "";
-    if (_type == 101) {
+    if (_type == GlobalConstants.NOTIFICATION_IU_SCHEDULED_BEHAVIORS) {
       ChildBehavior childBehavior = await App.Repo.ChildBehaviorGetByDisplayOrder(_number1);
       if (childBehavior != null) { replacement1 = childBehavior.replacement; }
       // A second number of 0 means there is only one behaviour to show.
@@ -59,7 +59,7 @@ public partial class PracticeReminderPage : AttendContentPage
         if (childBehavior != null) { replacement2 = childBehavior.replacement; }
       }
     }
-    if (_type == 101 || _type == 103) {
+    if (_type == GlobalConstants.NOTIFICATION_IU_SCHEDULED_BEHAVIORS || _type == 103) {
       // A new Guid() is the all-zero Guid; with no matching notification row there is no routine.
       Notification notification = await App.Repo.NotificationGet(_type, _number1, AppState.SelectedChildId, new Guid());
       RoutineEdit routine = notification == null ? null : await App.Repo.RoutineEditGet(notification.routineId);

@@ -56,7 +56,7 @@ public class ReinforcerSettingsPage : AttendContentPage
     async Task Save(RewardsSettingsData rsd)
 
     {
-        AppState.attendMainPagesNeedReload[2] = true;
+        AppState.attendMainPagesNeedReload[AppState.TAB_ATTEND] = true;
         // Overwrites any child id from the web view with the selected child.
         rsd.childId = AppState.SelectedChildId;
         await App.Repo.RewardsSettingsSave(rsd);

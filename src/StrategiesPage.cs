@@ -79,7 +79,7 @@ namespace AttendMobile
                     strategyId = strategy.strategyId,
                     childId = childStrategiesWithSelected.childId,
                     isDeleted = false,
-                    syncStatus = 1
+                    syncStatus = SyncStatus.New
                 };
                 await App.Repo.ChildStrategySet(strategy.isSelected, childStrategy);
 

@@ -109,7 +109,7 @@ public class TsEditPage : AttendContentPage
         {
             step.id = Guid.NewGuid();   // always new
             step.tsId = ts.id;
-            step.syncStatus = 1;
+            step.syncStatus = SyncStatus.New;
             await App.Repo.TsStepSave(step);
         }
 

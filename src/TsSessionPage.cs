@@ -74,7 +74,7 @@ public class TsSessionPage : AttendContentPage
                 inProgress = 0,
                 notIntroduced = 0,
                 situation = 1,
-                syncStatus = 1
+                syncStatus = SyncStatus.New
             };
         }
         else

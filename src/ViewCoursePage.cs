@@ -125,8 +125,8 @@ namespace AttendMobile
 
                     }
 
-                    // Any lesson state change flags main page index 0 for a reload.
-                    AppState.attendMainPagesNeedReload[0] = true;
+                    // Any lesson state change flags the Learn tab for a reload.
+                    AppState.attendMainPagesNeedReload[AppState.TAB_LEARN] = true;
 
                     await ParentLessonStateSet(parentLessonState);
                     break;
@@ -136,7 +136,7 @@ namespace AttendMobile
                     if (contentProgress != null)
                         await LessonProgressSet(contentProgress);
 
-                    AppState.attendMainPagesNeedReload[0] = true;
+                    AppState.attendMainPagesNeedReload[AppState.TAB_LEARN] = true;
                     break;
 
                 case "LessonSetBookmark":
